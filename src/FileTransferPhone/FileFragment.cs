@@ -245,6 +245,7 @@ namespace FileTransfer
                   alert.SetNegativeButton( Resources.GetString( Resource.String.MD5Corrupted_Negative ), delegate( object senderAlert, DialogClickEventArgs args ) {
                     
                   } );
+                  alert.Show();
                 }
                 else
                 {
@@ -325,7 +326,7 @@ namespace FileTransfer
       downloadProgressIndicator.ProgressChanged+=delegate(object s, DownloadBytesProgress args) {
           _progressBar.Progress = (int)(100 * args.PercentComplete);
       };
-      byte[] file = await DownloadHelper.CreateDownloadTask( "http://ft.exchange-host.example/GetFile.aspx?token=" + Token + "&fileId=" + Id,
+      byte[] file = await DownloadHelper.CreateDownloadTask( SettingsFile.GetOption( SettingsFile.Option.serverAddress ) + "/GetFile.aspx?token=" + Token + "&fileId=" + Id,
                                                                  downloadProgressIndicator );
       return file;
     }
@@ -475,7 +476,7 @@ namespace FileTransfer
       if ( Addons.files?.Count > 0 )
       {
         WebClient myWebClient = new WebClient();
-        myWebClient.UploadFileAsync( new System.Uri( "http://ft.exchange-host.example/SendFile.aspx?token=" + Addons.Token ),
+        myWebClient.UploadFileAsync( new System.Uri( SettingsFile.GetOption( SettingsFile.Option.serverAddress ) + "/SendFile.aspx?token=" + Addons.Token ),
                                  Addons.files[0].Path );
         myWebClient.UploadProgressChanged += WebClient_UploadProgressChanged;
         myWebClient.UploadFileCompleted += WebClient_UploadFileCompleted;

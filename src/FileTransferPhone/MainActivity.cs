@@ -126,10 +126,10 @@ namespace FileTransfer
                             Addons.files.Clear();
                             RunOnUiThread(() => {
                             ArrayAdapter<string> adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, new string[0]);
-                            FindViewById<ListView>(Resource.Id.fileList).Adapter = adapter;
+                            FindViewById<ListView>(Resource.Id.listView1).Adapter = adapter;
                             });
-                            FindViewById<Button>(Resource.Id.downloadButton).Visibility = ViewStates.Invisible;
-                            FindViewById<Button>(Resource.Id.sendButton).Visibility = ViewStates.Invisible;
+                            FindViewById<Button>(Resource.Id.button6).Visibility = ViewStates.Invisible;
+                            FindViewById<Button>(Resource.Id.button2).Visibility = ViewStates.Invisible;
                         }
                         else
                         {
@@ -173,7 +173,7 @@ namespace FileTransfer
 
            protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
            {
-            var pickFileButton = FindViewById<Button>(Resource.Id.pickFileButton);
+            var pickFileButton = FindViewById<Button>(Resource.Id.button);
                 if (requestCode == Addons.PickFileId)
                   {
                     if (resultCode == Result.Ok && data != null)
@@ -205,7 +205,7 @@ namespace FileTransfer
                                 RunOnUiThread(() => {
                                  ArrayAdapter<string> adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, Addons.files.Select(file => file.FileName).ToList());
 
-                                 FindViewById<ListView>(Resource.Id.fileList).Adapter = adapter;
+                                 FindViewById<ListView>(Resource.Id.listView1).Adapter = adapter;
                                    }
                                );
                                 pickFileButton.Visibility = ViewStates.Visible;
@@ -231,7 +231,7 @@ namespace FileTransfer
                             RunOnUiThread(() => {
                             ArrayAdapter<string> adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, Addons.files.Select(file => file.FileName).ToList());
 
-                            FindViewById<ListView>(Resource.Id.fileList).Adapter = adapter;
+                            FindViewById<ListView>(Resource.Id.listView1).Adapter = adapter;
                             });
                             pickFileButton.Visibility = ViewStates.Visible;
                         }

@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Runtime.Serialization;
+using System.Text;
+using System.Threading.Tasks;
+using WcfService1;
+
+namespace FileTransfer
+{
+    public class ListFileCompletedEventArgs : EventArgs
+    {
+        public ListFileCompletedEventArgs(FileListModel[] result) { Result = result; }
+
+        public FileListModel[] Result { get; }
+    }
+
+    public class ListTextCompletedEventArgs : EventArgs
+    {
+        public ListTextCompletedEventArgs(string[] result) { Result = result; }
+
+        public string[] Result { get; }
+    }
+
+    public class GetMD5CompletedEventArgs : EventArgs
+    {
+        public GetMD5CompletedEventArgs(string result) { Result = result; }
+
+        public string Result { get; }
+    }
+
+    /// <summary>
+    /// Calls the exchange service at the server address setting. The list and MD5 calls answer
+    /// through their events on a background thread.
+    /// </summary>
+    public class ServiceConnector
+    {
+        public event Action<ListFileCompletedEventArgs> OnListFileCompleted;
+        public event Action<ListTextCompletedEventArgs> OnListTextCompleted;
+        public event Action<GetMD5CompletedEventArgs> OnGetMD5Completed;
+
+        public void ListFiles(string token)
+        {
+            Task.Run(() => OnListFileCompleted?.Invoke(new ListFileCompletedEventArgs(Call<FileListModel[]>("ListFiles?token=" + Uri.EscapeDataString(token)))));
+        }
+
+        public void ListTexts(string token)
+        {
+            Task.Run(() => OnListTextCompleted?.Invoke(new ListTextCompletedEventArgs(Call<string[]>("ListTexts?token=" + Uri.EscapeDataString(token)))));
+        }
+
+        public void GetMD5(string token, int id)
+        {
+            Task.Run(() => OnGetMD5Completed?.Invoke(new GetMD5CompletedEventArgs(Call<string>("GetMD5?token=" + Uri.EscapeDataString(token) + "&id=" + id))));
+        }
+
+        public void SendText(string token, string text)
+        {
+            using (var client = new WebClient { Encoding = Encoding.UTF8 })
+            {
+                client.UploadString(Address("SendText?token=" + Uri.EscapeDataString(token)), text);
+            }
+        }
+
+        static T Call<T>(string operation)
+        {
+            using (var client = new WebClient())
+            using (Stream stream = client.OpenRead(Address(operation)))
+            {
+                return (T)new DataContractSerializer(typeof(T)).ReadObject(stream);
+            }
+        }
+
+        static string Address(string operation)
+        {
+            return SettingsFile.GetOption(SettingsFile.Option.serverAddress) + "/Service1.svc/" + operation;
+        }
+    }
+}
