@@ -1,0 +1,7 @@
+namespace Torritix.RALVORIA.ImageUploader.Services.Core.Model
+{
+    public enum EventStatus
+    {
+        Complete
+    }
+}

@@ -1,0 +1,8 @@
+namespace Torritix.RALVORIA.ImageUploader.Services.Core.Model
+{
+    public enum ExportComplianceStatus
+    {
+        Incomplete,
+        Complete
+    }
+}
