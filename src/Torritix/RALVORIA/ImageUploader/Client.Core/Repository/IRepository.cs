@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Torritix.RALVORIA.ImageUploader.Client.Core.Repository
+{
+    public interface IRepository<T>
+    {
+        List<T> GetAll();
+    }
+}
