@@ -60,8 +60,8 @@ namespace Torritix.RALVORIA.ImageUploader.Client
                 // If a restart is required, notify the user and shut down.
                 if (args.RequireRestart)
                 {
-                    MessageBox.Show(Properties.Resources.c_MainApplication_ErrorRequiresRestart,
-                        Properties.Resources.c_MainApplication_ErrorRequiresRestartCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show(Client.Properties.Resources.c_MainApplication_ErrorRequiresRestart,
+                        Client.Properties.Resources.c_MainApplication_ErrorRequiresRestartCaption, MessageBoxButton.OK, MessageBoxImage.Error);
                     // Stops the dispatcher directly rather than going through
                     // Application.Shutdown.
                     Dispatcher.InvokeShutdown();
@@ -194,8 +194,8 @@ namespace Torritix.RALVORIA.ImageUploader.Client
                 InternalLogger.LogError("LoadCommandLineArguments", 1005,
                                         "Could not load command line arguments", ex);
 
-                MessageBox.Show(Properties.Resources.c_MainApplication_LoadCommandLineArgsErrorText,
-                                Properties.Resources.c_MainApplication_LoadCommandLineArgsCaption,
+                MessageBox.Show(Client.Properties.Resources.c_MainApplication_LoadCommandLineArgsErrorText,
+                                Client.Properties.Resources.c_MainApplication_LoadCommandLineArgsCaption,
                                 MessageBoxButton.OK, MessageBoxImage.Warning);
                 loaded = false;
             }
@@ -212,11 +212,11 @@ namespace Torritix.RALVORIA.ImageUploader.Client
             try
             {
                 // Only enforced when the ElevatedRightsRequired setting is on.
-                if (Properties.Settings.Default.ElevatedRightsRequired && !UacHelper.IsProcessElevated)
+                if (Client.Properties.Settings.Default.ElevatedRightsRequired && !UacHelper.IsProcessElevated)
                 {
                     InternalLogger.LogWarning(GetType().Name, "Application requires elevated permissions to run.", true);
-                    MessageBox.Show(Properties.Resources.c_MainApplication_PermissionCheckMessage,
-                                    Properties.Resources.c_MainApplication_PermissionCheckError,
+                    MessageBox.Show(Client.Properties.Resources.c_MainApplication_PermissionCheckMessage,
+                                    Client.Properties.Resources.c_MainApplication_PermissionCheckError,
                                     MessageBoxButton.OK, MessageBoxImage.Warning);
                     success = false;
                 }
@@ -225,8 +225,8 @@ namespace Torritix.RALVORIA.ImageUploader.Client
             {
                 InternalLogger.LogError(GetType().Name, 1006,
                     "Could not perform rights check.", e, true, false);
-                MessageBox.Show(Properties.Resources.c_MainApplication_PermissionCheckExceptionMessage,
-                                Properties.Resources.c_MainApplication_PermissionCheckExceptionError,
+                MessageBox.Show(Client.Properties.Resources.c_MainApplication_PermissionCheckExceptionMessage,
+                                Client.Properties.Resources.c_MainApplication_PermissionCheckExceptionError,
                                 MessageBoxButton.OK, MessageBoxImage.Warning);
                 success = false;
             }

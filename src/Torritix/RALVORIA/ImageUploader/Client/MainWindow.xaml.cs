@@ -35,7 +35,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client
             if (BlockClose)
             {
                 // only show critical warning during forced closing
-                MessageBox.Show(Resources.c_CantCloseMessage, Resources.c_CantCloseCaption, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(Properties.Resources.c_CantCloseMessage, Properties.Resources.c_CantCloseCaption, MessageBoxButton.OK, MessageBoxImage.Hand);
                 e.Cancel = true;
             }
             else
@@ -44,7 +44,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client
                 if (InScan)   
                 {
                     // The default button is No, so pressing Enter keeps the scan running.
-                    var wr1 = MessageBox.Show(Resources.c_MainWindow_CloseDuringScanWarning, Resources.c_MainWindow_CloseDuringScanWarningCaption, MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No);
+                    var wr1 = MessageBox.Show(Properties.Resources.c_MainWindow_CloseDuringScanWarning, Properties.Resources.c_MainWindow_CloseDuringScanWarningCaption, MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No);
                     if (wr1 == MessageBoxResult.No)
                     {
                         e.Cancel = true;

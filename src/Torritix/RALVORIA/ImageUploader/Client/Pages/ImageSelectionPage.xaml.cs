@@ -1,10 +1,8 @@
-using System.Runtime.Remoting.Messaging;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Torritix.RALVORIA.ImageUploader.Client.Commands;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Logging;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Models;
 using Torritix.RALVORIA.ImageUploader.Client.Helpers;

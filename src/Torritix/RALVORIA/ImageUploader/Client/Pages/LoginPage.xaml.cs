@@ -73,7 +73,15 @@ namespace Torritix.RALVORIA.ImageUploader.Client.Pages
 		#endregion
 
 		#region Control Events and Delegates
-
+		private void PwBox_PasswordChanged(object sender, RoutedEventArgs e)
+		{
+			// PasswordBox.Password cannot be bound, so the view model gets it here.
+			var viewModel = (DataContext as LoginViewModel);
+			if (viewModel != null)
+			{
+				viewModel.Password = PwBox.Password;
+			}
+		}
 		#endregion
 
 		#region Methods

@@ -2,7 +2,6 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 {
     using System.Collections.Generic;
 
-    using Models;
     using Core.Models;
     using Core.Workflow;
     using Properties;
@@ -25,15 +24,15 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
             OnPropertyChanged("Items");
 
-            // A line that is still None reports Complete and a chosen line reports Incomplete, the
+            // A line that is still None reports Incomplete and a chosen line reports Ready, the
             // same mapping the SelectedItem setter uses for index 0 versus the others.
             if (ProjectData.LOB == LOBType.None)
             {
-                OnWorkCompleted(WorkState.Complete);
+                OnWorkCompleted(WorkState.Incomplete);
             }
             else
             {
-                OnWorkCompleted(WorkState.Incomplete);
+                OnWorkCompleted(WorkState.Ready);
             }
 
             // Whenever ProjectData is set, this page fixes the image as a non-monolithic directory
@@ -153,11 +152,11 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
                 if (value == 0) //If selected item is "Select"
                 {
-                    OnWorkCompleted(WorkState.Complete);
+                    OnWorkCompleted(WorkState.Incomplete);
                 }
                 else
                 {
-                    OnWorkCompleted(WorkState.Incomplete);
+                    OnWorkCompleted(WorkState.Ready);
                 }
 
                 OnPropertyChanged("SelectedItem");

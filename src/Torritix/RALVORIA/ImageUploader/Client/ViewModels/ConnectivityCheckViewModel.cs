@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Torritix.RALVORIA.ImageUploader.Client.Core.Common.Compression;
-using Torritix.RALVORIA.ImageUploader.Client.Core.Common.Location;
 using Torritix.RALVORIA.ImageUploader.Client.Core.ExceptionHandling;
-using Torritix.RALVORIA.ImageUploader.Client.Core.Gateway.CloudGateway;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Gateway.Download;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Gateway.GeoLocation;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Logging;
@@ -19,7 +16,6 @@ using Torritix.RALVORIA.ImageUploader.Client.Core;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using log4net;
 using Torritix.RALVORIA.ImageUploader.Client.Properties;
 
 namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
@@ -262,6 +258,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                         }
                             var pInfo = new ProcessStartInfo
                         {
+                            UseShellExecute = true,
                             Verb = "runas",
                             FileName = updateAsString,
                             WorkingDirectory = startupDirectory.FullName,

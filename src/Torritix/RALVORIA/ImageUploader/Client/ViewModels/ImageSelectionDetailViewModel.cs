@@ -7,7 +7,6 @@ using Torritix.RALVORIA.ImageUploader.Client.Core.Models;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Workflow;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Logging;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Gateway.Project;
-using DISKRETLib;
 using Torritix.RALVORIA.ImageUploader.Client.Core;
 
 namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels

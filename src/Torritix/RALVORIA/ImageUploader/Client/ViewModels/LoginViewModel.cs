@@ -247,7 +247,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 
                 Process proc = new Process
                 {
-                    StartInfo = new ProcessStartInfo(ForgotPasswordUrl)
+                    StartInfo = new ProcessStartInfo(ForgotPasswordUrl) { UseShellExecute = true }
                 };
                 // Launching the URL string uses the shell's default handler; failures are only
                 // logged.

@@ -11,15 +11,11 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
     using Core.Global;
     using Core.Models;
     using Core.Workflow;
-    using Core.Models.Enums;
     using Core.ExceptionHandling;
     using Torritix.RALVORIA.ImageUploader.Hybir;
     using Torritix.RALVORIA.ImageUploader.Hybir.Events;
-    using Models;
     using System.IO;
-    using Library.Gateway.Utility;
     using Torritix.RALVORIA.ImageUploader.Library.Gateway;
-    using Library.Gateway.Model;
     using ClientResources = Torritix.RALVORIA.ImageUploader.Client.Properties.Resources;
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Torritix.RALVORIA.ImageUploader.Library.Workflow;
 using Torritix.RALVORIA.ImageUploader.Services.Core.Contracts.Data.Responses;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Gateway.Project;
 using System.Windows;

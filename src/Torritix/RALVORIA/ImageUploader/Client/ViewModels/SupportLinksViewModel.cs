@@ -147,7 +147,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                     // later does not change the guide language.
                     var navigateUri = URLs.HelpDocumentationURL + "?lang=" + currentCulture;
                     // With a URL as the file name, the shell opens it in the default browser.
-                    process.StartInfo = new ProcessStartInfo(navigateUri);
+                    process.StartInfo = new ProcessStartInfo(navigateUri) { UseShellExecute = true };
                     process.Start();
                 }
             }

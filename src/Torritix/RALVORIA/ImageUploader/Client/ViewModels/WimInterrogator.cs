@@ -7,7 +7,6 @@ using Torritix.RALVORIA.ImageUploader.Client.Core.ExceptionHandling;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Logging;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Repository;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Models;
-using Torritix.RALVORIA.ImageUploader.Client.Resources;
 using Torritix.RALVORIA.ImageUploader.Library.Utility;
 
 

@@ -1,0 +1,9 @@
+using System;
+
+namespace Torritix.RALVORIA.ImageUploader.Client.Core.Workflow
+{
+    public interface IPageViewModelFactory
+    {
+        object Create(Type viewModelType);
+    }
+}
