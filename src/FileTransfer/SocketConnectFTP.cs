@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Text;
 using MessageManager;
-using NetDiskFileTransferWrapper;
 using System.Net.Sockets;
 using System.Net;
 
@@ -168,6 +167,7 @@ namespace FileTransfer
                 {
                     dataSocket.Close();
                 }
+                reply(clientSocket);//等待传输完成回应（226），之前断开连接服务器会放弃文件
                 if (clientSocket.Connected)
                 {
                     clientSocket.Close();
@@ -233,6 +233,7 @@ namespace FileTransfer
                 {
                     SendCommand("CWD " + remotingDirpath, clientSocket, 250);
                 }
+                SendCommand("TYPE I", clientSocket, 200);//二进制传输，与上传相同
                 Socket dataSocket = this.createDataSocket(clientSocket);
 
                 //下载文件 
