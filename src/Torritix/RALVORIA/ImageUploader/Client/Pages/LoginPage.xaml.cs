@@ -21,6 +21,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.Pages
 		public LoginPage()
 		{
 			InitializeComponent();
+			DataContextChanged += LoginPage_DataContextChanged;
 		}
 
 		#region override Methods
@@ -80,6 +81,22 @@ namespace Torritix.RALVORIA.ImageUploader.Client.Pages
 			if (viewModel != null)
 			{
 				viewModel.Password = PwBox.Password;
+			}
+		}
+
+		private void LoginPage_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+		{
+			// The view model clears the password after each login attempt and on reset; the box follows.
+			var viewModel = e.NewValue as LoginViewModel;
+			if (viewModel != null)
+			{
+				viewModel.PropertyChanged += (s, args) =>
+				{
+					if (args.PropertyName == "Password" && PwBox.Password != (viewModel.Password ?? string.Empty))
+					{
+						PwBox.Password = viewModel.Password ?? string.Empty;
+					}
+				};
 			}
 		}
 		#endregion

@@ -23,6 +23,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             base.Activate();
 
             OnPropertyChanged("Items");
+            OnPropertyChanged("SelectedItem");
 
             // A line that is still None reports Incomplete and a chosen line reports Ready, the
             // same mapping the SelectedItem setter uses for index 0 versus the others.
