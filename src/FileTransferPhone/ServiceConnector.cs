@@ -41,17 +41,17 @@ namespace FileTransfer
 
         public void ListFiles(string token)
         {
-            Task.Run(() => OnListFileCompleted?.Invoke(new ListFileCompletedEventArgs(Call<FileListModel[]>("ListFiles?token=" + Uri.EscapeDataString(token)))));
+            Task.Run(() => Raise(() => OnListFileCompleted, new ListFileCompletedEventArgs(Call<FileListModel[]>("ListFiles?token=" + Uri.EscapeDataString(token)))));
         }
 
         public void ListTexts(string token)
         {
-            Task.Run(() => OnListTextCompleted?.Invoke(new ListTextCompletedEventArgs(Call<string[]>("ListTexts?token=" + Uri.EscapeDataString(token)))));
+            Task.Run(() => Raise(() => OnListTextCompleted, new ListTextCompletedEventArgs(Call<string[]>("ListTexts?token=" + Uri.EscapeDataString(token)))));
         }
 
         public void GetMD5(string token, int id)
         {
-            Task.Run(() => OnGetMD5Completed?.Invoke(new GetMD5CompletedEventArgs(Call<string>("GetMD5?token=" + Uri.EscapeDataString(token) + "&id=" + id))));
+            Task.Run(() => Raise(() => OnGetMD5Completed, new GetMD5CompletedEventArgs(Call<string>("GetMD5?token=" + Uri.EscapeDataString(token) + "&id=" + id))));
         }
 
         public void SendText(string token, string text)
@@ -60,6 +60,12 @@ namespace FileTransfer
             {
                 client.UploadString(Address("SendText?token=" + Uri.EscapeDataString(token)), text);
             }
+        }
+
+        // The handler is read once the answer is in, as the callers subscribe after calling.
+        static void Raise<T>(Func<Action<T>> handler, T e)
+        {
+            handler()?.Invoke(e);
         }
 
         static T Call<T>(string operation)

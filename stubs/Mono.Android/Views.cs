@@ -123,7 +123,6 @@ namespace Android.Widget
     {
         public class CheckedChangeEventArgs : EventArgs
         {
-            public bool IsChecked { get; internal set; }
         }
 
         bool isChecked;
@@ -138,7 +137,7 @@ namespace Android.Widget
                 if (isChecked != value)
                 {
                     isChecked = value;
-                    CheckedChange?.Invoke(this, new CheckedChangeEventArgs { IsChecked = value });
+                    CheckedChange?.Invoke(this, new CheckedChangeEventArgs());
                 }
             }
         }
