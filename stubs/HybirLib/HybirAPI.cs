@@ -1,8 +1,9 @@
 // Stand-in for HybirLib.API.HybirAPI, the COM type library of the native Hybir imaging engine
 // (scan, analyze, inventory and upload of disks and files), which only exists on the vendor's
 // Windows installs. It does the engine's job plainly on the files and folders it is given: it scans
-// them (minus exclusions), cuts them into 1 MB blocks (counting repeated blocks once when
-// de-duplicating), uploads an inventory and then each file to the upload service
+// them (minus exclusions), reads them in 1 MB blocks (a repeated block counts once when
+// de-duplicating; a file with nothing new is not counted to send), uploads an inventory and then
+// each file to the upload service
 // (POST {ServiceUrl}hybir/upload?project={guid}&name={name}), verifies the upload against the
 // service's list (GET {ServiceUrl}hybir/upload?project={guid}) and reports its states and steps.
 using System;
@@ -57,7 +58,7 @@ namespace HybirLib.API
 
     public class HybirAPI
     {
-        public const int BlockSize = 1 << 20;
+        private const int BlockSize = 1 << 20;
         private static readonly HttpClient Http = new HttpClient();
 
         private readonly List<string> _targets = new List<string>();
@@ -195,10 +196,11 @@ namespace HybirLib.API
                                 }
                             }
                         }
-                        // An empty file still takes one block to send.
-                        if (fileBlocks == 0 && new FileInfo(file.Key).Length == 0) fileBlocks = 1;
-                        blocks.Add(fileBlocks);
-                        totalBlocks += fileBlocks;
+                        // The blocks reported are the files to send (the client shows them as its
+                        // changed-file count): a file with new content, or an empty one, is one block.
+                        uint toSend = fileBlocks > 0 || new FileInfo(file.Key).Length == 0 ? 1u : 0u;
+                        blocks.Add(toSend);
+                        totalBlocks += toSend;
                         Step(HybirStep.Analyzing, 0, totalBlocks, scanned, (uint)blocks.Count);
                     }
                 }

@@ -262,12 +262,14 @@ namespace UploadServices
             return true;
         }
 
+        /// <summary>
+        /// Stores the OS as the client knows it so far: none yet for a disk scan, "Unknown,,," or
+        /// "CC" for whole-file uploads, a product name once found (the scan page sends it
+        /// unchecked, so any value is taken).
+        /// </summary>
         public bool UpdateProjectOperatingSystem(string sessionId, Guid projectGuid, string operatingSystem)
         {
-            var project = FindProject(sessionId, projectGuid);
-            if (string.IsNullOrWhiteSpace(operatingSystem) || operatingSystem.StartsWith("Unknown"))
-                throw new ServiceFault("InvalidOs", "No supported operating system was found in the image.");
-            project.OperatingSystem = operatingSystem;
+            FindProject(sessionId, projectGuid).OperatingSystem = operatingSystem;
             return true;
         }
 

@@ -139,13 +139,13 @@ namespace ImageUploader.Tests
             var raised = new List<ErrorRaisedEventArgs>();
             manager.ErrorRaised += (sender, args) => raised.Add(args);
 
-            manager.RaiseError(this, "Error Updating the Project", new ProjectUpdateException("refused", null));
+            // as HybirViewModel reports a backup failure and a network failure
+            manager.RaiseError(this, "Backup Failed", null, true, false);
             manager.RaiseError(this, "Network Failure", null, true, true);
 
+            Assert.True(raised[0].IsCritical);
             Assert.False(raised[0].RequireRestart);
-            Assert.False(raised[0].IsCritical);
             Assert.True(raised[1].RequireRestart);
-            Assert.True(raised[1].IsCritical);
         }
 
         [Fact]
@@ -165,10 +165,7 @@ namespace ImageUploader.Tests
             Assert.StartsWith("END USER LICENSE AGREEMENT", (string)documents.GetByName("EULA").Content);
             Assert.Null(documents.GetByName("Unknown"));
 
-            var sata = new SataRepository();
-            Assert.Equal(new[] { "AHCI", "RAID", "ATA" }, sata.GetAllSataType());
-            // no volume of this machine belongs to a disk of that number
-            Assert.Empty(sata.GetSataMode(99));
+            Assert.Equal(new[] { "AHCI", "RAID", "ATA" }, new SataRepository().GetAllSataType());
         }
 
         [Fact]

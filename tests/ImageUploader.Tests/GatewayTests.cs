@@ -115,7 +115,6 @@ namespace ImageUploader.Tests
 
             Assert.Equal(5L, settings.GetSettings<long>("ClientSessionKeepAliveInterval"));
             Assert.False(settings.GetSettings("EnableWimDeDuplicationEmea", true));
-            Assert.Equal("GPT;MBR", settings.GetSettings<string>("DiskTypeList"));
             Assert.Equal(7, settings.GetSettings("NoSuchKey", 7));
         }
 

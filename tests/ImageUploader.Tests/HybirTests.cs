@@ -87,7 +87,7 @@ namespace ImageUploader.Tests
         }
 
         [Fact]
-        public void MonolithicUploadSendsTheFilesInBlocksAndCompletes()
+        public void MonolithicUploadSendsTheFilesAndCompletes()
         {
             string small = MakeFile("small.bin", 10);
             string large = MakeFile("large.bin", 2 * 1024 * 1024 + 512 * 1024);
@@ -95,7 +95,8 @@ namespace ImageUploader.Tests
             {
                 Guid project = StartAndScan(process);
                 Assert.Equal(10 + 2 * 1024 * 1024 + 512 * 1024, process.ContentSize);
-                Assert.Equal(4u, _steps.Last().TotalBlocks);
+                // one block per file to send
+                Assert.Equal(2u, _steps.Last().TotalBlocks);
                 Assert.Equal(2u, _steps.Last(s => s.Step == TransferProcessStep.Analyzing).AnalyzeBlock);
                 Assert.Equal(new[] { "inventory.txt" }, Uploaded(project));
 
@@ -103,9 +104,9 @@ namespace ImageUploader.Tests
                 WaitFor(TransferProcessState.Completed);
 
                 var uploading = _steps.Where(s => s.Step == TransferProcessStep.Uploading).ToList();
-                Assert.Equal(new uint[] { 1, 4 }, uploading.Select(s => s.CurrentBlock));
+                Assert.Equal(new uint[] { 1, 2 }, uploading.Select(s => s.CurrentBlock));
                 Assert.Equal(TransferProcessStep.Finalize, _steps.Last().Step);
-                Assert.Equal(4u, _steps.Last().CurrentBlock);
+                Assert.Equal(2u, _steps.Last().CurrentBlock);
                 Assert.Equal(new[] { TransferProcessState.InProgress, TransferProcessState.Finished, TransferProcessState.InProgress, TransferProcessState.CompleteSuccess }, _states);
                 Assert.Equal(new[] { "inventory.txt", "large.bin", "small.bin" }, Uploaded(project).OrderBy(n => n));
                 lock (_service)

@@ -112,7 +112,7 @@ namespace Torritix.RALVORIA.ImageUploader.Library.Utility
             }
 
             bool gpt = _diskInformation.Format == DiskFormat.GPT;
-            var script = new List<string> { SelectVdisk, gpt ? "convert gpt" : "convert mbr" };
+            var script = new List<string> { "select disk " + VhdDiskNumber, gpt ? "convert gpt" : "convert mbr" };
             bool extended = false;
             foreach (PartitionInformation pi in _diskInformation.Partitions)
             {

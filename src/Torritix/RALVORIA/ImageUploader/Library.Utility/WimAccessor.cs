@@ -115,7 +115,7 @@ namespace Torritix.RALVORIA.ImageUploader.Library.Utility
         }
 
         /// <summary>
-        /// Reads the images from the WIM's XML information (IMAGE elements with FILECOUNT and
+        /// Reads the images from the WIM's XML information (IMAGE elements with NAME, FILECOUNT and
         /// TOTALBYTES).
         /// </summary>
         private void ReadImages(IntPtr handle)
@@ -135,6 +135,7 @@ namespace Torritix.RALVORIA.ImageUploader.Library.Utility
             }
             _images = XDocument.Parse(xml).Root.Elements("IMAGE").Select(image => new ImageInfo(
                 (int)image.Attribute("INDEX"),
+                (string)image.Element("NAME"),
                 (long?)image.Element("FILECOUNT") ?? 0,
                 (long?)image.Element("TOTALBYTES") ?? 0)).ToList();
         }

@@ -24,7 +24,6 @@ namespace Torritix.RALVORIA.ImageUploader.Client.Core.ExceptionHandling
     /// </summary>
     public class HybirException : Exception
     {
-        public HybirException(string message, Exception innerException) : base(message, innerException) { }
     }
 
     /// <summary>

@@ -65,8 +65,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.Core.Repository
 
         private static List<PartitionInformation> Generic(IWimAccessor wimAccessor)
         {
-            // ImageInfo carries no image name.
-            return wimAccessor.Images.Select(image => new PartitionInformation(image.Index, null)
+            return wimAccessor.Images.Select(image => new PartitionInformation(image.Index, image.Name)
             {
                 Id = image.Index,
                 Size = Math.Ceiling(image.TotalBytes / (1024.0 * 1024.0)),

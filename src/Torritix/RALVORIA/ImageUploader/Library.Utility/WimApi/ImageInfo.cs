@@ -5,9 +5,10 @@ namespace Torritix.RALVORIA.ImageUploader.Library.Utility.WimApi
     /// </summary>
     public class ImageInfo
     {
-        public ImageInfo(int index, long fileCount, long totalBytes)
+        public ImageInfo(int index, string name, long fileCount, long totalBytes)
         {
             Index = index;
+            Name = name;
             FileCount = fileCount;
             TotalBytes = totalBytes;
         }
@@ -16,6 +17,8 @@ namespace Torritix.RALVORIA.ImageUploader.Library.Utility.WimApi
         /// 1-based image number.
         /// </summary>
         public int Index { get; private set; }
+
+        public string Name { get; private set; }
 
         public long FileCount { get; private set; }
 
