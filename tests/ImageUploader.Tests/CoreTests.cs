@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Torritix.RALVORIA.ImageUploader.Client.Core;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Common;
@@ -81,7 +80,7 @@ namespace ImageUploader.Tests
         public async Task LogEntriesStayLocalUntilTheCheckAllowsThem()
         {
             var listener = new HttpListener();
-            var url = string.Format("http://127.0.0.1:{0}/", FreePort());
+            var url = string.Format("http://127.0.0.1:{0}/", UploadServicesFixture.FreePort());
             listener.Prefixes.Add(url);
             listener.Start();
             var received = new List<string>();
@@ -208,15 +207,6 @@ namespace ImageUploader.Tests
         private static bool Sent(List<string> received, string text)
         {
             lock (received) return received.Any(r => r.Contains(text));
-        }
-
-        private static int FreePort()
-        {
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-            socket.Stop();
-            return port;
         }
     }
 }

@@ -27,12 +27,17 @@ namespace ImageUploader.Tests
 
         public UploadServicesFixture()
         {
+            Host = new UploadServiceHost(FreePort(), User, Password);
+            Host.Start();
+        }
+
+        internal static int FreePort()
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            Host = new UploadServiceHost(port, User, Password);
-            Host.Start();
+            return port;
         }
 
         public UploadServiceHost Host { get; private set; }

@@ -13,7 +13,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.Core.Configuration
             get
             {
                 return ConfigurationManager.AppSettings["ForgotPasswordUrl"]
-                    ?? (ConfigurationManager.AppSettings["ServiceUrl"] ?? "http://127.0.0.1:5088/").TrimEnd('/') + "/account/forgotpassword?country={0}&lang={1}";
+                    ?? ServiceAddress.Url + "account/forgotpassword?country={0}&lang={1}";
             }
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.Globalization;
 using System.IO;
 using System.Net.Http;
@@ -44,8 +43,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.Core.Logging
         /// Where entries are sent when not local only: appSettings "ServiceUrl" (or the local
         /// default service address) followed by "log".
         /// </summary>
-        public static string RemoteLogUrl { get; set; } =
-            (ConfigurationManager.AppSettings["ServiceUrl"] ?? "http://127.0.0.1:5088/").TrimEnd('/') + "/log";
+        public static string RemoteLogUrl { get; set; } = Configuration.ServiceAddress.Url + "log";
 
         #endregion
 

@@ -1,4 +1,5 @@
 using System.Configuration;
+using Torritix.RALVORIA.ImageUploader.Client.Core.Configuration;
 
 namespace Torritix.RALVORIA.ImageUploader.Library.Gateway.Service_Proxy
 {
@@ -15,8 +16,7 @@ namespace Torritix.RALVORIA.ImageUploader.Library.Gateway.Service_Proxy
         /// <summary>
         /// Base address of the services: appSettings "ServiceUrl", else the local upload service.
         /// </summary>
-        public static string ServiceUrl { get; set; } =
-            (ConfigurationManager.AppSettings["ServiceUrl"] ?? "http://127.0.0.1:5088/").TrimEnd('/') + "/";
+        public static string ServiceUrl { get; set; } = ServiceAddress.Url;
 
         /// <summary>
         /// The user guide: appSettings "HelpDocumentationURL", else the services' help page.
