@@ -1,8 +1,7 @@
 // Stand-in for the WPFLocalizeExtension package (WPFLocalizeExtension.Engine.LocalizeDictionary),
 // which is not served here. The client only sets the culture its localized text follows, so this
-// keeps that culture and hands it on to the thread's UI culture the resource lookups use.
+// keeps that culture and makes it the threads' default UI culture, which the resource lookups use.
 using System.Globalization;
-using System.Threading;
 
 namespace WPFLocalizeExtension.Engine
 {
@@ -23,7 +22,6 @@ namespace WPFLocalizeExtension.Engine
             {
                 _culture = value;
                 CultureInfo.DefaultThreadCurrentUICulture = value;
-                Thread.CurrentThread.CurrentUICulture = value;
             }
         }
     }

@@ -13,17 +13,12 @@ namespace Torritix.RALVORIA.ImageUploader.Client.Core
         private readonly Action<object> _execute;
         private readonly Predicate<object>[] _canExecute;
 
-        public RelayCommand(Action<object> execute, Predicate<object> canExecute)
-            : this(execute, new[] { canExecute })
-        {
-        }
-
         public RelayCommand(Action<object> execute, params Predicate<object>[] canExecute)
         {
             if (execute == null)
                 throw new ArgumentNullException("execute");
             _execute = execute;
-            _canExecute = canExecute ?? new Predicate<object>[0];
+            _canExecute = canExecute;
         }
 
         public event EventHandler CanExecuteChanged
@@ -34,7 +29,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.Core
 
         public bool CanExecute(object parameter)
         {
-            return _canExecute.All(p => p == null || p(parameter));
+            return _canExecute.All(p => p(parameter));
         }
 
         public void Execute(object parameter)
