@@ -103,13 +103,14 @@ namespace FileExchangeServer
                 {
                     var content = new MemoryStream();
                     await posted.CopyToAsync(content);
+                    byte[] bytes = content.ToArray();
                     var file = new Files
                     {
                         id = Interlocked.Increment(ref lastId),
                         token = r.Query["token"],
                         FileName = Path.GetFileName(posted.FileName),
-                        File = content.ToArray(),
-                        MD5 = Convert.ToHexString(MD5.HashData(content.ToArray())).ToLowerInvariant(),
+                        File = bytes,
+                        MD5 = Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant(),
                         date = DateTime.Now
                     };
                     lock (box)

@@ -29,14 +29,14 @@ namespace Android.App
 
     public enum Result { Canceled = 0, Ok = -1 }
 
-    public class Application : ContextWrapper
+    public class Application : Context
     {
         internal static Application Instance;
 
         public static Context Context => Instance;
     }
 
-    public class Activity : ContextWrapper
+    public class Activity : Context
     {
         internal View Content;
         ActionBar actionBar;
@@ -101,7 +101,7 @@ namespace Android.App
         }
     }
 
-    public enum ActionBarNavigationMode { Standard, List, Tabs }
+    public enum ActionBarNavigationMode { Tabs = 2 }
 
     public class ActionBar
     {

@@ -39,10 +39,6 @@ namespace Android.Content
         }
     }
 
-    public class ContextWrapper : Context
-    {
-    }
-
     public class Intent
     {
         public const string ActionSend = "android.intent.action.SEND";
@@ -125,9 +121,9 @@ namespace Android.Content
 
 namespace Android.Content.PM
 {
-    public enum LaunchMode { Multiple, SingleTop, SingleTask, SingleInstance }
+    public enum LaunchMode { SingleTop = 1 }
 
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
+    public enum ScreenOrientation { Portrait = 1 }
 
     public class PackageInfo
     {

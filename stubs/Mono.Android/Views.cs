@@ -11,7 +11,7 @@ using Android.Widget;
 
 namespace Android.Views
 {
-    public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
+    public enum ViewStates { Visible = 0, Invisible = 4 }
 
     public class View
     {
@@ -165,7 +165,7 @@ namespace Android.Widget
         internal override IEnumerable<string> Describe() => new[] { Label + "working... " + Progress + "%" };
     }
 
-    public enum ChoiceMode { None = 0, Single = 1, Multiple = 2 }
+    public enum ChoiceMode { None = 0, Multiple = 2 }
 
     public interface IListAdapter
     {

@@ -55,7 +55,7 @@ namespace FileTransfer.Tests
             return form;
         }
 
-        private static ObjectClassEx Click(Form form, string button, Dialogs dialogs)
+        private static ObjectClassEx Click(Form form, string button)
         {
             ObjectClassEx received = null;
             EventHandler<MessageEventArgs> handler = (s, e) => received = e.Message;
@@ -77,7 +77,7 @@ namespace FileTransfer.Tests
             using (Dialogs dialogs = new Dialogs())
             {
                 Form_UpLoad upload = UploadForm(NewMessage(), server.Parameters(FtpServer.Password), a, b);
-                sent = Click(upload, "button_Accpent", dialogs);
+                sent = Click(upload, "button_Accpent");
                 Assert.Equal(new[] { "发送文件完成" }, dialogs.Boxes);
             }
 
@@ -93,7 +93,7 @@ namespace FileTransfer.Tests
             ObjectClassEx received;
             using (Dialogs dialogs = new Dialogs())
             {
-                received = Click(download, "button_Send", dialogs);
+                received = Click(download, "button_Send");
                 Assert.Equal(new[] { "接收文件完成" }, dialogs.Boxes);
             }
 
@@ -116,7 +116,7 @@ namespace FileTransfer.Tests
 
             using (Dialogs dialogs = new Dialogs())
             {
-                ObjectClassEx sent = Click(UploadForm(NewMessage(), refused, a), "button_Accpent", dialogs);
+                ObjectClassEx sent = Click(UploadForm(NewMessage(), refused, a), "button_Accpent");
                 Assert.Equal("发送以下文件【a.txt】失败", dialogs.Boxes.Last());
                 Assert.Equal("", sent.RemotingFileControlDictionary.Values.Single());
 
@@ -125,7 +125,7 @@ namespace FileTransfer.Tests
                 message.RemotingFileControlDictionary = new Dictionary<int, string> { { 0, string.Format("ftp://127.0.0.1:{0}/inbox/b.txt", server.Port) } };
                 Form_DownLoad download = new Form_DownLoad(message, refused);
                 download.Show();
-                Click(download, "button_Send", dialogs);
+                Click(download, "button_Send");
                 Assert.Equal("接收以下文件【b.txt】失败", dialogs.Boxes.Last());
                 Assert.False(File.Exists(Path.Combine(localDir, "b.txt")));
             }
