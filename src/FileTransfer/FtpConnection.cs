@@ -46,6 +46,12 @@ namespace FileTransfer
         /// <param name="vLocationDirPath">本地存储目录路径</param>
         public void DownLoadFile(string vRemotingFilePath, string vLocationDirPath)
         {
+            //上传失败的文件FTP路径为空，按接收失败通知
+            if (vRemotingFilePath == "")
+            {
+                OnSuessMessageReceived(new TranferSuessEventArgs(vRemotingFilePath, "", false));
+                return;
+            }
             //取得主机后的目录和文件名
             string path = vRemotingFilePath.Substring(vRemotingFilePath.IndexOf('/', "ftp://".Length) + 1);
             int index = path.LastIndexOf('/');

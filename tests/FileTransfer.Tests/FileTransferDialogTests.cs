@@ -120,6 +120,17 @@ namespace FileTransfer.Tests
                 Assert.Equal("发送以下文件【a.txt】失败", dialogs.Boxes.Last());
                 Assert.Equal("", sent.RemotingFileControlDictionary.Values.Single());
 
+                // The receiver names the file that was not sent as failed and still receives the others.
+                Directory.CreateDirectory(Path.Combine(server.Root, "inbox"));
+                File.WriteAllBytes(Path.Combine(server.Root, "inbox", "c.txt"), new byte[] { 2 });
+                sent.RemotingFileControlDictionary.Add(1, string.Format("ftp://127.0.0.1:{0}/inbox/c.txt", server.Port));
+                sent.LocationDirPath = localDir;
+                Form_DownLoad partly = new Form_DownLoad(sent, server.Parameters(FtpServer.Password));
+                partly.Show();
+                Click(partly, "button_Send");
+                Assert.Equal("接收以下文件【】失败", dialogs.Boxes.Last());
+                Assert.True(File.Exists(Path.Combine(localDir, "c.txt")));
+
                 ObjectClassEx message = NewMessage();
                 message.LocationDirPath = localDir;
                 message.RemotingFileControlDictionary = new Dictionary<int, string> { { 0, string.Format("ftp://127.0.0.1:{0}/inbox/b.txt", server.Port) } };
