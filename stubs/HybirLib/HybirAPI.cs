@@ -4,8 +4,9 @@
 // them (minus exclusions), reads them in 1 MB blocks (a repeated block counts once when
 // de-duplicating; a file with nothing new is not counted to send), uploads an inventory and then
 // each file to the upload service
-// (POST {ServiceUrl}hybir/upload?project={guid}&name={name}), verifies the upload against the
-// service's list (GET {ServiceUrl}hybir/upload?project={guid}) and reports its states and steps.
+// (POST {ServiceUrl}hybir/upload?project={guid}&name={name}; each file under a name of its own),
+// verifies the upload against the names and SHA-256 hashes the service lists
+// (GET {ServiceUrl}hybir/upload?project={guid}) and reports its states and steps.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -159,14 +160,16 @@ namespace HybirLib.API
                 SetState(HybirState.InProgress, HybirFailure.None, null);
                 Log("LOG_INFO", string.Format("Job {0} for SI {1} ({2}/{3}, type {4}) started.", _project, siNumber, CountryCode, GptCountryCode, TransferType));
 
-                // Scan: the files of every target, less the exclusions.
+                // Scan: the files of every target, less the exclusions. A name an earlier target
+                // took already is sent under the target's number ("2/image.bin").
                 var files = new List<KeyValuePair<string, string>>();
-                foreach (string target in _targets)
+                var names = new HashSet<string>();
+                for (int t = 0; t < _targets.Count; t++)
                 {
-                    foreach (var file in Scan(target))
+                    foreach (var file in Scan(_targets[t]))
                     {
                         Checkpoint();
-                        files.Add(file);
+                        files.Add(names.Add(file.Value) ? file : new KeyValuePair<string, string>(file.Key, (t + 1) + "/" + file.Value));
                         Step(HybirStep.ShadowCopy, 0, 0, (uint)files.Count, 0);
                     }
                 }
@@ -228,8 +231,8 @@ namespace HybirLib.API
                 Checkpoint();
                 Step(HybirStep.Verification, sent, totalBlocks, scanned, scanned);
                 var stored = new HashSet<string>(Http.GetStringAsync(UploadUrl(null)).Result.Split('\n'));
-                int lost = files.Count(f => !stored.Contains(f.Value));
-                if (lost > 0) throw new IOException(string.Format("{0} uploaded files are missing on the server.", lost));
+                int lost = files.Count(f => !stored.Contains(f.Value + "\t" + Hash(f.Key)));
+                if (lost > 0) throw new IOException(string.Format("{0} uploaded files are missing or differ on the server.", lost));
 
                 Step(HybirStep.Finalize, sent, totalBlocks, scanned, scanned);
                 SetState(HybirState.CompleteSuccess, HybirFailure.None, null);
@@ -275,6 +278,12 @@ namespace HybirLib.API
                 }
                 yield return new KeyValuePair<string, string>(file, prefix + "/" + relative.Replace('\\', '/'));
             }
+        }
+
+        private static string Hash(string path)
+        {
+            using (var stream = File.OpenRead(path))
+                return Convert.ToHexString(SHA256.HashData(stream));
         }
 
         private string UploadUrl(string name)

@@ -1,6 +1,7 @@
 // Stands in for the image uploader's upload web services (sign-in, settings, geo-location,
 // client download, projects) and for the server side of the engine's uploads.
-// Usage: UploadServices [port] [user] [password]   (defaults: 5088 uploader@example.com upload)
+// Usage: UploadServices [port] [user] [password] [clientVersion] [country region]
+// (defaults: 5088 uploader@example.com upload 1.0.0.0 US AMF)
 using System;
 using System.Threading;
 
@@ -16,8 +17,13 @@ namespace UploadServices
 
             using (var host = new UploadServiceHost(port, userName, password))
             {
+                if (args.Length > 3)
+                    host.Service.CurrentClientVersion = args[3];
+                if (args.Length > 5)
+                    host.Service.SetLocation(args[4], args[5]);
                 host.Start();
-                Console.WriteLine("Upload services on {0} for user {1}; Ctrl+C stops.", host.BaseUrl, userName);
+                Console.WriteLine("Upload services on {0} for user {1} in {2}/{3}, client version {4}; Ctrl+C stops.", host.BaseUrl, userName,
+                    host.Service.Location.CountryCode, host.Service.Location.RegionCode, host.Service.CurrentClientVersion);
                 Thread.Sleep(Timeout.Infinite);
             }
         }

@@ -126,6 +126,19 @@ namespace UploadServices
         /// </summary>
         public Location Location { get; set; } = new Location { CountryCode = "US", RegionCode = "AMF" };
 
+        /// <summary>
+        /// Places every client, and the projects of the accounts, in this country and region.
+        /// </summary>
+        public void SetLocation(string countryCode, string regionCode)
+        {
+            Location = new Location { CountryCode = countryCode, RegionCode = regionCode };
+            foreach (var account in Accounts)
+            {
+                account.Detail.GptCountryCode = countryCode;
+                account.Detail.GptRegionId = regionCode;
+            }
+        }
+
         public List<string> BlockedCountries { get; } = new List<string> { "CU", "IR", "KP", "SY" };
 
         public string CurrentClientVersion { get; set; } = "1.0.0.0";
@@ -233,7 +246,7 @@ namespace UploadServices
             {
                 ClientVersion = CurrentClientVersion,
                 IsCurrent = Version.TryParse(clientVersion, out version) && version >= Version.Parse(CurrentClientVersion),
-                DownloadLocation = _baseUrl + "download/" + regionCode + "/ImageUploaderSetup.exe"
+                DownloadLocation = _baseUrl + "download/" + regionCode + "/ImageUploaderSetup.cmd"
             };
         }
 

@@ -1,12 +1,15 @@
 // Stands in for the web server of the upload services: answers the WCF clients' SOAP 1.1 calls
-// (basic HTTP binding, DataContract serialization) at {base}<Name>.svc, and takes the engine's
-// uploads at {base}hybir/upload and the client's log lines at {base}log.
+// (basic HTTP binding, DataContract serialization) at {base}<Name>.svc, takes the engine's
+// uploads at {base}hybir/upload and the client's log lines at {base}log, and serves a stand-in of
+// the client's installer at {base}download/<region>/ImageUploaderSetup.cmd and plain pages for the
+// user guide ({base}help) and the forgotten password ({base}account/forgotpassword).
 using System;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
@@ -79,6 +82,17 @@ namespace UploadServices
                     HandleSoap(context, contract);
                 else if (path == "hybir/upload")
                     HandleUpload(context);
+                else if (path.StartsWith("download/") && path.EndsWith("/ImageUploaderSetup.cmd"))
+                    Write(context, "application/octet-stream", "@echo off\r\n" +
+                        "echo Stand-in of the image uploader's installer, served by the upload services replacement:\r\n" +
+                        "echo the client would be updated to version " + Service.CurrentClientVersion + " here. Nothing is installed.\r\n" +
+                        "pause\r\n");
+                else if (path == "help")
+                    Write(context, "text/html; charset=utf-8", "<html><body><h1>Image uploader user guide</h1><p>Language: "
+                        + WebUtility.HtmlEncode(request.QueryString["lang"]) + "</p></body></html>");
+                else if (path == "account/forgotpassword")
+                    Write(context, "text/html; charset=utf-8", "<html><body><h1>Forgot password</h1><p>Country: "
+                        + WebUtility.HtmlEncode(request.QueryString["country"]) + ", language: " + WebUtility.HtmlEncode(request.QueryString["lang"]) + "</p></body></html>");
                 else if (path == "log" && request.HttpMethod == "POST")
                 {
                     string line = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
@@ -101,7 +115,7 @@ namespace UploadServices
 
         /// <summary>
         /// POST ?project=guid&amp;name=relative name stores the body; GET ?project=guid lists the
-        /// stored names, one per line.
+        /// stored names with the SHA-256 of their content, one "name\thash" per line.
         /// </summary>
         private void HandleUpload(HttpListenerContext context)
         {
@@ -123,9 +137,14 @@ namespace UploadServices
 
             string names;
             lock (Service)
-                names = string.Join("\n", Service.UploadNames(project));
-            context.Response.ContentType = "text/plain; charset=utf-8";
-            byte[] body = Encoding.UTF8.GetBytes(names);
+                names = string.Join("\n", Service.UploadNames(project).Select(name => name + "\t" + Convert.ToHexString(SHA256.HashData(Service.Uploads[project][name]))));
+            Write(context, "text/plain; charset=utf-8", names);
+        }
+
+        private static void Write(HttpListenerContext context, string contentType, string text)
+        {
+            context.Response.ContentType = contentType;
+            byte[] body = Encoding.UTF8.GetBytes(text);
             context.Response.OutputStream.Write(body, 0, body.Length);
         }
 

@@ -1,10 +1,12 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
 using Torritix.RALVORIA.ImageUploader.Client.Core.ExceptionHandling;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Gateway.Authentication;
+using Torritix.RALVORIA.ImageUploader.Client.Core.Gateway.Download;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Gateway.Project;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Gateway.Settings;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Models;
@@ -110,6 +112,30 @@ namespace ImageUploader.Tests
             {
                 lock (_service)
                     _service.SessionTimeout = TimeSpan.FromMinutes(15);
+            }
+        }
+
+        [Fact]
+        public void ClientVersion_BelowTheCurrentOne_IsOutdatedAndTheInstallerIsServed()
+        {
+            using (var gateway = new ClientDownloadGateway())
+            {
+                Assert.True(gateway.ClientIsCurrent("AMF").IsCurrent);
+                lock (_service)
+                    _service.CurrentClientVersion = "9999.0.0.0";
+                try
+                {
+                    var version = gateway.ClientIsCurrent("APCC");
+                    Assert.False(version.IsCurrent);
+                    Assert.EndsWith("/download/APCC/ImageUploaderSetup.cmd", version.DownloadLocation);
+                    using (var http = new HttpClient())
+                        Assert.Contains("9999.0.0.0", http.GetStringAsync(version.DownloadLocation).Result);
+                }
+                finally
+                {
+                    lock (_service)
+                        _service.CurrentClientVersion = "1.0.0.0";
+                }
             }
         }
 

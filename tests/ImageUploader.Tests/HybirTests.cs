@@ -115,6 +115,24 @@ namespace ImageUploader.Tests
         }
 
         [Fact]
+        public void SameNamedFilesFromTwoFoldersArriveUnderTheirOwnNames()
+        {
+            string x = MakeFile("x/image.bin", 10);
+            string y = MakeFile("y/image.bin", 20);
+            using (IHybirProcess process = new MonolithicUploadProcess(new[] { x, y }, "US", "1"))
+            {
+                Guid project = StartAndScan(process);
+                process.Resume();
+                WaitFor(TransferProcessState.CompleteSuccess);
+                lock (_service)
+                {
+                    Assert.Equal(File.ReadAllBytes(x), _service.Uploads[project]["image.bin"]);
+                    Assert.Equal(File.ReadAllBytes(y), _service.Uploads[project]["2/image.bin"]);
+                }
+            }
+        }
+
+        [Fact]
         public void DiskUploadLeavesOutExclusionsAndDeDupeSendsRepeatedBlocksOnce()
         {
             MakeFile(@"disk/pagefile.sys", 100);

@@ -30,6 +30,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
         /// </summary>
         public ScanSummaryViewModel()
         {
+            dispatcherTimer.Tick += new EventHandler(ExeTimedEvent);
         }
 
         /// <summary>
@@ -165,9 +166,18 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
         /// </summary>
         public override void Reset()
         {
-            // Only the display flag is reset here. The pause flag and any running timer keep their
+            // The display flag is reset and a running timer stopped. The pause flag keeps its
             // state.
             _displaySummary = false;
+            dispatcherTimer.Stop();
+        }
+
+        /// <summary>
+        /// Stops the pause timer when the page is left
+        /// </summary>
+        public override void Deactivate()
+        {
+            dispatcherTimer.Stop();
         }
 
         /// <summary>
@@ -222,11 +232,6 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             // The pause is a whole number of minutes taken from settings. A setting of 5 gives a
             // five-minute interval before the job is cancelled.
             dispatcherTimer.Interval = new TimeSpan(0, scanSummaryTimeoutMinutes, 0);
-
-            // Each call to OnTimedEvent subscribes ExeTimedEvent again to the same timer. When the
-            // tick fires, the handler runs once per subscription, so
-            // OnWorkCompleted(WorkState.Cancelled) can be raised more than once.
-            dispatcherTimer.Tick += new EventHandler(ExeTimedEvent);
             dispatcherTimer.Start();
         }
         private void ExeTimedEvent(object sender, EventArgs e)

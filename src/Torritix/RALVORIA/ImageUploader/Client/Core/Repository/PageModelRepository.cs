@@ -20,11 +20,11 @@ namespace Torritix.RALVORIA.ImageUploader.Client.Core.Repository
                 new Page(typeof(ImageSelectionDetailPage), typeof(ImageSelectionDetailViewModel), true),
                 new Page(typeof(PartitionPage), typeof(PartitionViewModel), true),
                 new Page(typeof(SataSelectionPage), typeof(SataViewModel), true),
-                new Page(typeof(ScanSummaryPage), typeof(SiSummaryViewModel), true),
+                new Page(typeof(SummaryPage), typeof(SiSummaryViewModel), true),
                 new Page(typeof(ScanPage), typeof(ScanViewModel), false),
                 new Page(typeof(ScanSummaryPage), typeof(ScanSummaryViewModel), false),
                 new Page(typeof(UploadPage), typeof(UploadViewModel), false),
-                new Page(typeof(ScanSummaryPage), typeof(CompleteViewModel), false)
+                new Page(typeof(UploadCompletePage), typeof(CompleteViewModel), false)
             };
         }
     }
