@@ -5,7 +5,7 @@
 // de-duplicating; a file with nothing new is not counted to send), uploads an inventory and then
 // each file to the upload service
 // (POST {ServiceUrl}hybir/upload?project={guid}&name={name}; each file under a name of its own),
-// verifies the upload against the names and SHA-256 hashes the service lists
+// verifies the names and SHA-256 hashes of what was sent against the service's list
 // (GET {ServiceUrl}hybir/upload?project={guid}) and reports its states and steps.
 using System;
 using System.Collections.Generic;
@@ -160,16 +160,19 @@ namespace HybirLib.API
                 SetState(HybirState.InProgress, HybirFailure.None, null);
                 Log("LOG_INFO", string.Format("Job {0} for SI {1} ({2}/{3}, type {4}) started.", _project, siNumber, CountryCode, GptCountryCode, TransferType));
 
-                // Scan: the files of every target, less the exclusions. A name an earlier target
-                // took already is sent under the target's number ("2/image.bin").
+                // Scan: the files of every target, less the exclusions. A name taken already is
+                // sent under the target's number, or the next one free ("2/image.bin").
                 var files = new List<KeyValuePair<string, string>>();
-                var names = new HashSet<string>();
+                var names = new HashSet<string> { "inventory.txt" };
                 for (int t = 0; t < _targets.Count; t++)
                 {
                     foreach (var file in Scan(_targets[t]))
                     {
                         Checkpoint();
-                        files.Add(names.Add(file.Value) ? file : new KeyValuePair<string, string>(file.Key, (t + 1) + "/" + file.Value));
+                        string name = file.Value;
+                        for (int n = t + 1; !names.Add(name); n++)
+                            name = n + "/" + file.Value;
+                        files.Add(new KeyValuePair<string, string>(file.Key, name));
                         Step(HybirStep.ShadowCopy, 0, 0, (uint)files.Count, 0);
                     }
                 }
@@ -219,11 +222,16 @@ namespace HybirLib.API
                 SetState(HybirState.Finished, HybirFailure.None, null);
 
                 uint sent = 0;
+                var hashes = new List<string>();
                 for (int i = 0; i < files.Count; i++)
                 {
                     Checkpoint();
                     using (var stream = File.OpenRead(files[i].Key))
+                    {
+                        hashes.Add(Convert.ToHexString(SHA256.HashData(stream)));
+                        stream.Position = 0;
                         Post(files[i].Value, new StreamContent(stream));
+                    }
                     sent += blocks[i];
                     Step(HybirStep.Uploading, sent, totalBlocks, scanned, scanned);
                 }
@@ -231,7 +239,7 @@ namespace HybirLib.API
                 Checkpoint();
                 Step(HybirStep.Verification, sent, totalBlocks, scanned, scanned);
                 var stored = new HashSet<string>(Http.GetStringAsync(UploadUrl(null)).Result.Split('\n'));
-                int lost = files.Count(f => !stored.Contains(f.Value + "\t" + Hash(f.Key)));
+                int lost = files.Where((f, i) => !stored.Contains(f.Value + "\t" + hashes[i])).Count();
                 if (lost > 0) throw new IOException(string.Format("{0} uploaded files are missing or differ on the server.", lost));
 
                 Step(HybirStep.Finalize, sent, totalBlocks, scanned, scanned);
@@ -278,12 +286,6 @@ namespace HybirLib.API
                 }
                 yield return new KeyValuePair<string, string>(file, prefix + "/" + relative.Replace('\\', '/'));
             }
-        }
-
-        private static string Hash(string path)
-        {
-            using (var stream = File.OpenRead(path))
-                return Convert.ToHexString(SHA256.HashData(stream));
         }
 
         private string UploadUrl(string name)

@@ -115,11 +115,12 @@ namespace ImageUploader.Tests
         }
 
         [Fact]
-        public void SameNamedFilesFromTwoFoldersArriveUnderTheirOwnNames()
+        public void SameNamedFilesArriveUnderTheirOwnNames()
         {
             string x = MakeFile("x/image.bin", 10);
             string y = MakeFile("y/image.bin", 20);
-            using (IHybirProcess process = new MonolithicUploadProcess(new[] { x, y }, "US", "1"))
+            string inventory = MakeFile("z/inventory.txt", 30);
+            using (IHybirProcess process = new MonolithicUploadProcess(new[] { x, y, inventory }, "US", "1"))
             {
                 Guid project = StartAndScan(process);
                 process.Resume();
@@ -128,6 +129,7 @@ namespace ImageUploader.Tests
                 {
                     Assert.Equal(File.ReadAllBytes(x), _service.Uploads[project]["image.bin"]);
                     Assert.Equal(File.ReadAllBytes(y), _service.Uploads[project]["2/image.bin"]);
+                    Assert.Equal(File.ReadAllBytes(inventory), _service.Uploads[project]["3/inventory.txt"]);
                 }
             }
         }
