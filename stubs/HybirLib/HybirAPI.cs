@@ -226,11 +226,12 @@ namespace HybirLib.API
                 for (int i = 0; i < files.Count; i++)
                 {
                     Checkpoint();
-                    using (var stream = File.OpenRead(files[i].Key))
+                    // The bytes are hashed as they are sent, so the file is read once.
+                    using (var sha = SHA256.Create())
+                    using (var stream = new CryptoStream(File.OpenRead(files[i].Key), sha, CryptoStreamMode.Read))
                     {
-                        hashes.Add(Convert.ToHexString(SHA256.HashData(stream)));
-                        stream.Position = 0;
                         Post(files[i].Value, new StreamContent(stream));
+                        hashes.Add(Convert.ToHexString(sha.Hash));
                     }
                     sent += blocks[i];
                     Step(HybirStep.Uploading, sent, totalBlocks, scanned, scanned);
