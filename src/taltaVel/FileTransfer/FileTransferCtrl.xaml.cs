@@ -243,8 +243,8 @@ namespace taltaVel.FileTransfer
             objReminder.SetXmlReminderByAttribute(ReminderName);
         }
         /// <summary>
-        /// Tries the System32 copy and then the SysWOW64 copy. launchWET skips any path that does
-        /// not exist.
+        /// Tries the System32 copy, and the SysWOW64 copy only when that one does not exist.
+        /// launchWET skips any path that does not exist.
         /// </summary>
         private void OfferEvent(object sender, MouseButtonEventArgs e)
         {
@@ -261,8 +261,11 @@ namespace taltaVel.FileTransfer
                 launchWET(sPath);
 
                 string sPath64 = "c:\\Windows\\SysWOW64\\migwiz\\";
-                sPath = System.IO.Path.Combine(sPath64, wet);
-                launchWET(sPath);
+                if (!File.Exists(sPath))
+                {
+                    sPath = System.IO.Path.Combine(sPath64, wet);
+                    launchWET(sPath);
+                }
                 e.Handled = true;
                 
             }
@@ -309,7 +312,7 @@ namespace taltaVel.FileTransfer
                     // exception here instead of showing a system dialog.
                     startInfo.ErrorDialog = false;
                     startInfo.UseShellExecute = true;
-                    Process.Start(startInfo);
+                    Process.Start(startInfo)?.Dispose();
                 }
             }
             catch (Exception ex)
@@ -326,7 +329,7 @@ namespace taltaVel.FileTransfer
         /// <summary>
         /// While redirection is off, a 32-bit process resolves %windir%\system32 to the native
         /// 64-bit folder instead of SysWOW64. Redirection is restored only after Process.Start, so
-        /// the start sees the native path.
+        /// the start sees the native path. A declined consent prompt is written to the console.
         /// </summary>
         private void WoWRevert()
         {
@@ -338,7 +341,14 @@ namespace taltaVel.FileTransfer
             startInfo.UseShellExecute = true;
             // "runas" asks the shell to start the tool elevated, which can show a consent prompt.
             startInfo.Verb = "runas";
-            Process.Start(startInfo);
+            try
+            {
+                Process.Start(startInfo)?.Dispose();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(wetPath + ex.Message);
+            }
             NativeMethods.Wow64RevertWow64FsRedirection(oldValue);
         }
         private void home_button_Click(object sender, RoutedEventArgs e)

@@ -11,7 +11,8 @@ namespace taltaVel.FileTransfer
 {
     /// <summary>
     /// Holds the two format strings XmlConverter needs. It derives from DependencyObject so both
-    /// values can be set or bound in XAML.
+    /// values can be set or bound in XAML. XPathCondition's {0} is a node's text as an XPath string
+    /// literal, quotes included (e.g. @name={0}).
     /// </summary>
     public class XmlConverterParameter : DependencyObject
     {
@@ -61,9 +62,7 @@ namespace taltaVel.FileTransfer
             {
                 if (doc == null)
                     doc = node.OwnerDocument;
-                // InnerText is inserted as-is, so a quote inside a value changes the XPath, and
-                // SelectNodes may throw.
-                conditions.Add(String.Format(param.XPathCondition, node.InnerText));
+                conditions.Add(String.Format(param.XPathCondition, XPathLiteral(node.InnerText)));
             }
             // An empty input sequence returns null rather than an empty node list.
             if (doc == null)
@@ -71,6 +70,19 @@ namespace taltaVel.FileTransfer
 
             string xPath = String.Format(param.XPathTemplate, String.Join(" or ", conditions.ToArray()));
             return doc.SelectNodes(xPath);
+        }
+
+        /// <summary>
+        /// XPath 1.0 has no escape in a string literal: a value holding both quote kinds is joined
+        /// with concat().
+        /// </summary>
+        private static string XPathLiteral(string s)
+        {
+            if (!s.Contains("'"))
+                return "'" + s + "'";
+            if (!s.Contains("\""))
+                return "\"" + s + "\"";
+            return "concat('" + s.Replace("'", "',\"'\",'") + "')";
         }
 
         /// <summary>
