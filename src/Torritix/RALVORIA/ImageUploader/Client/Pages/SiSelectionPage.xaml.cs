@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -50,8 +51,9 @@ namespace Torritix.RALVORIA.ImageUploader.Client.Pages
 		    if (lvGridView.Columns.Count == 1)
 			    return;
 
-            //Leave room for the scrollbar; 20 is matching the UI.
-			lvGridView.Columns[1].Width = gridSize - lvGridView.Columns[0].Width - 20;
+            //Leave room for the scrollbar; 20 is matching the UI. A list narrower than that gives
+            //the second column no width rather than a negative one, which the column refuses.
+			lvGridView.Columns[1].Width = Math.Max(0, gridSize - lvGridView.Columns[0].Width - 20);
         }
 		#endregion
     }

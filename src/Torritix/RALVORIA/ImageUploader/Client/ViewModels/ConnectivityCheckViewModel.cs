@@ -223,7 +223,9 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
         private bool CheckClientVersion()
         {
             var processes = Process.GetProcessesByName("torritix_downloader");
-            if (processes.Any()) 
+            var downloaderRunning = processes.Any();
+            Array.ForEach(processes, p => p.Dispose());
+            if (downloaderRunning) 
             {
                 ErrorMessage = Properties.Resources.c_ConnectivityCheckViewModel_ExceptionErrorDownloader;
                 return false;

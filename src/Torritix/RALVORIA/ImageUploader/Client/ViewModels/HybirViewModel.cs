@@ -1238,7 +1238,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                     }
 
                     // Add the new drive to our list
-                    if (pi.Function == PartitionFunction.RecoveryEnvironment || pi.Function == PartitionFunction.SystemReserved)
+                    if (pi.Function == PartitionFunction.RecoveryEnvironment || pi.Function == PartitionFunction.SystemReserved || pi.Function == PartitionFunction.Data)
                         ProjectData.DiskToScan.Add(pi.DriveLetter + ":\\");
 
                     // Determine our OS only ones ...

@@ -303,9 +303,8 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
                     _isImageFile = !_isPhysicalDisk && _isImageFile;
 
-                    // ImageType becomes PhysicalDisk on any change of this flag, including when it
-                    // is cleared.
-                    ProjectData.ImageType = ImageType.PhysicalDisk;
+                    // Clearing the flag leaves ImageType as it was.
+                    ProjectData.ImageType = _isPhysicalDisk ? ImageType.PhysicalDisk : ProjectData.ImageType;
 
                     OnPropertyChanged("IsPhysicalDisk");
                     OnPropertyChanged("IsImageFile");
@@ -397,8 +396,8 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 }
                 if (ProjectData.IsMonolithic)
                 {
-                    // For monolithic uploads the shown name is that of the first source file.
-                    return ProjectData.ProjectSourceFile.Count > 0 ? ProjectData.ProjectSourceFile[0].FileName : string.Empty;
+                    // For monolithic uploads the shown path is that of the first source file.
+                    return ProjectData.ProjectSourceFile.Count > 0 ? ProjectData.ProjectSourceFile[0].FilePath : string.Empty;
                 }
                 return ProjectData.ImageFileLocation;
             }
@@ -415,14 +414,16 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 {
                     if (ProjectData.ProjectSourceFile.Count > 0)
                     {
-                        if (value != ProjectData.ProjectSourceFile[0].FileName)
+                        if (value != ProjectData.ProjectSourceFile[0].FilePath)
                         {
-                            ProjectData.ProjectSourceFile[0].FileName = value;
+                            ProjectData.ProjectSourceFile[0].FileName = Path.GetFileName(value);
+                            ProjectData.ProjectSourceFile[0].FilePath = value;
+                            ProjectData.ProjectSourceFile[0].FileSize = String.IsNullOrEmpty(value) ? 0 : new FileInfo(value).Length;
                         }
                     }
                     else
                     {
-                        ProjectData.ProjectSourceFile.Add(new ProjectSourceFile { FileName = value });
+                        ProjectData.ProjectSourceFile.Add(new ProjectSourceFile { FileName = Path.GetFileName(value), FilePath = value, FileSize = String.IsNullOrEmpty(value) ? 0 : new FileInfo(value).Length });
                     }
                 }
                 else if (value != ProjectData.ImageFileLocation)
@@ -620,7 +621,13 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 dialog.Multiselect = false;
                 dialog.Title = Resources.c_ImageSelectionPage_DialogSelectFiles;
 
-                dialog.ShowDialog();
+                if (dialog.ShowDialog() == true)
+                {
+                    fileName = dialog.FileName;
+                    ImageFileName = fileName;
+                    CheckImageFile(fileName);
+                    OnPropertyChanged("MonolithicFiles");
+                }
             }
             catch (AccessDeviceException ex)
             {
@@ -795,7 +802,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
                 // if the image file extensions are all .gho, then it is a Ghost Image
                 // else if the image file extensions are all numerical (001-999), then it is a Ghost Image
-                if (extensions.All(e => e.Equals(".gho") || e.Equals(".gst") || extensions.Contains(".ghs")))
+                if (extensions.All(e => e.Equals(".gho") || e.Equals(".gst") || e.Equals(".ghs")))
                 {
                     ProjectData.ImageType = ImageType.Ghost;
                     ProjectData.ImageContentType = ImageContentType.FactoryPreBuiltImageSolution;
@@ -908,6 +915,12 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                         {
                             InternalLogger.LogError("ImageSelectionViewModel.AddFile", (int)FaultCode.FileAccessFailed,
                                 string.Format("Access error accessing file [{0}].", fileName), ex);
+                            ProjectData.ProjectSourceFile.Clear();
+
+                            MessageBox.Show(Resources.c_ImageSelectionPage_FileAccessError,
+                                            Resources.c_ImageSelectionPage_FileAccessErrorCaption,
+                                            MessageBoxButton.OK,
+                                            MessageBoxImage.Warning);
                         }
                         catch (System.IO.IOException ex)
                         {

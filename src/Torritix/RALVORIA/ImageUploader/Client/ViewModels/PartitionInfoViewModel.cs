@@ -303,12 +303,15 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                     _function = function;
                     _sizeChanges = PartitionHelper.GetSizeChange(_function);
                     _fileSystem = PartitionHelper.GetFileSystem(_function);
+                    _selectedFileSystem = Utils.TryParse<PartitionFileSystem>(_fileSystem.ToString(), Resources.ResourceManager, currentCulture);
                     _sizenUnit = PartitionHelper.GetSizeUnit(_function, _sizenUnit);
                     // Validation runs only after all derived fields are updated, so it sees a
                     // consistent set of values.
                     ValidatePartition("Function");
                     OnPropertyChanged("IfSizeChanges");
                     OnPropertyChanged("SizeUnit");
+                    OnPropertyChanged("FileSystem");
+                    OnPropertyChanged("SelectedFileSystem");
                     OnPropertyChanged("IfSizeChangesEnabled");
                     OnPropertyChanged("SizeChangesEnabled");
                     OnPropertyChanged("FileSystemEnabled");

@@ -169,7 +169,8 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             {
                 message = Torritix.RALVORIA.ImageUploader.Client.Properties.Resources.c_PartitionValidation_ExceededPartitionLimit;
             }
-			else if (partitions.Count(p => p.Type.Equals(PartitionType.LOGICAL.ToString())) > 1)
+			// Adjacent LOGICAL partitions share one extended partition, so each run of them counts once.
+			else if (partitions.Where((p, i) => p.Type.Equals(PartitionType.LOGICAL.ToString()) && (i == 0 || !partitions[i - 1].Type.Equals(PartitionType.LOGICAL.ToString()))).Count() > 1)
 			{
 				message = Torritix.RALVORIA.ImageUploader.Client.Properties.Resources.c_PartitionValidation_OnlyOneExtendedPartitionAllowed;
 			}

@@ -217,6 +217,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             _disabledPartitionViewModel = new ObservableCollection<PartitionInfoViewModel>();
             _diskFormatSelected = DiskFormat.Mbr;
             _lastWimLoaded = string.Empty;
+            _cachedEspPartitions.Clear();
         }
 
         #endregion
@@ -667,9 +668,8 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 if (accessor.TotalParts != 1)
                 {
                     FileInfo fi = new FileInfo(ProjectData.ImageFileLocation);
-                    // Replace removes every occurrence of the extension text in the full path, not
-                    // just the one at the end.
-                    var preStart = fi.FullName.Replace(fi.Extension, "");
+                    // Only the extension at the end is removed; the folder part is kept as it is.
+                    var preStart = Path.ChangeExtension(fi.FullName, null);
                     for (int i = 2; i <= accessor.TotalParts; i++)
                     {
                         var newFile = String.Format("{0}{1}{2}", preStart, i, fi.Extension);
@@ -872,10 +872,9 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
         private Dictionary<int, string> _cachedEspPartitions = new Dictionary<int, string>();
 
         /// <summary>
-        /// Results are cached per WimImageId for the life of this view model. An empty string means
-        /// the image index passed the ESP check, and AddResultToCollection ignores it. The cache is
-        /// not cleared by Reset, so loading a different image file reuses entries that were keyed
-        /// only by WimImageId.
+        /// Results are cached per WimImageId until Reset, which runs whenever a different image file
+        /// is loaded. An empty string means the image index passed the ESP check, and
+        /// AddResultToCollection ignores it.
         /// </summary>
         private string CheckEspPartition(int wimImageId, PartitionValidationHelper validator)
         {
