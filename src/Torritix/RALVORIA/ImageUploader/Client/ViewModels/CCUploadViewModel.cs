@@ -51,9 +51,12 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
         {
             get
             {
-                // Reading this property has a side effect: it sets the line of business to
-                // Notebook before the page decides whether it is shown.
-                ProjectData.LOB = LOBType.Notebook;
+                // Reading this property has a side effect: a line of business not yet chosen is
+                // set to Notebook before the page decides whether it is shown.
+                if (ProjectData.LOB == LOBType.None)
+                {
+                    ProjectData.LOB = LOBType.Notebook;
+                }
                 // Shown only for CC uploads outside the EMEA and AMF regions, compared
                 // case-insensitively through ToUpper; a null GptRegionId would throw here.
                 return ProjectData.CCUpload && ProjectData.ProjectDetail.GptRegionId.ToUpper() != "EMEA" && ProjectData.ProjectDetail.GptRegionId.ToUpper() != "AMF";

@@ -135,9 +135,9 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
 	    private string FormatTimeSpan(TimeSpan timeSpan)
 	    {
-			// Hours are two-digit and days are dropped, so a span of 1 day 2 hours shows as
-			// 02:00:00.
-			return timeSpan.ToString("hh\\:mm\\:ss");
+			// Hours are at least two digits and include the days, so a span of 1 day 2 hours
+			// shows as 26:00:00.
+			return ((int)timeSpan.TotalHours).ToString("00") + timeSpan.ToString("\\:mm\\:ss");
 	    }
 		#endregion
 	}

@@ -174,9 +174,8 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
                 ProjectData.ImageContentType = imageContentType;
 
-                OnWorkCompleted(((imageContentType == ImageContentType.Unknown) || (DiskTypeSelected == _selectDefaultValue)) ? WorkState.Incomplete : WorkState.NotRequired);
-
-                _validated = !((int)imageContentType == 0);
+                _validated = !((imageContentType == ImageContentType.Unknown) || (DiskTypeSelected == _selectDefaultValue));
+                OnWorkCompleted(_validated ? WorkState.NotRequired : WorkState.Incomplete);
             }
             get
             {
@@ -200,8 +199,8 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
                 ProjectData.OperatingSystemDiscovered = value;
 
-                OnWorkCompleted((value.Equals(_selectDefaultValue) || DiskTypeSelected.Equals(_selectDefaultValue)) ? WorkState.Incomplete : WorkState.NotRequired);
-                _validated = !value.Equals(_selectDefaultValue);
+                _validated = !(value.Equals(_selectDefaultValue) || DiskTypeSelected.Equals(_selectDefaultValue));
+                OnWorkCompleted(_validated ? WorkState.NotRequired : WorkState.Incomplete);
             }
             get
             {
@@ -226,10 +225,10 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                     ProjectData.DiskInformation.Format = partitionType;
                 }
 
-                OnWorkCompleted((value.Equals(_selectDefaultValue) ||
+                _validated = !(value.Equals(_selectDefaultValue) ||
                                (DisplayOsTypeDropdown && (OsValueSelected.Equals("Unknown,,,") || OsValueSelected.Equals(_selectDefaultValue))) ||
-                               (DisplayContentTypeDropdown && ProjectData.ImageContentType == ImageContentType.Unknown)) ? WorkState.Incomplete : WorkState.NotRequired);
-                _validated = !value.Equals(_selectDefaultValue);
+                               (DisplayContentTypeDropdown && ProjectData.ImageContentType == ImageContentType.Unknown));
+                OnWorkCompleted(_validated ? WorkState.NotRequired : WorkState.Incomplete);
             }
             get
             {
@@ -251,7 +250,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 var unsupportedMessage = string.Empty;
                 var validated = projectGateway.ValidateImage(ProjectData, ref unsupportedMessage);
 
-                if (unsupportedMessage.Equals("NotSupported"))
+                if (!validated)
                 {
                     InternalLogger.LogInfo("ValidateMoveNext", "Found image to be unsupported.");
                     MessageBox.Show(Properties.Resources.c_ImageSelectionDetailPage_ValidateImageNotSupported,
@@ -267,6 +266,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                     case ImageType.DiskImage:
                     case ImageType.ISOImage:
                     case ImageType.IniImageOsValue:
+                        ProjectData.ProjectInfoFile.RemoveAll(f => f.FileName == "IMUPInfo.xml");
                         ProjectData.ProjectInfoFile.Add(new ProjectInfoFile
                         {
                             FileName = "IMUPInfo.xml",

@@ -134,15 +134,14 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
         public bool DisplaySummary
         {
             get { return ScanSummaryViewModel._displaySummary; }
-            // The setter ignores the value it is given and only flips the shared static flag, so
-            // every binding write toggles it.
-            set { ScanSummaryViewModel._displaySummary = !ScanSummaryViewModel._displaySummary; }
+            // The setter writes the given value to the shared static flag.
+            set { ScanSummaryViewModel._displaySummary = value; }
         }
         public bool PauseSummary
         {
             get { return ScanSummaryViewModel._pauseSummary; }
-            // Toggles in the same way as DisplaySummary and ignores the value it is given.
-            set { ScanSummaryViewModel._pauseSummary = !ScanSummaryViewModel._pauseSummary ; }
+            // Written in the same way as DisplaySummary.
+            set { ScanSummaryViewModel._pauseSummary = value; }
         }
         public String PauseSummaryString
         {

@@ -66,9 +66,8 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             _components.Clear();
             combinedList.Clear();
             CCUpload = false;
-            // The component-ID cache is not cleared here, so a component accepted before Reset is
-            // still skipped on the next check.
             _lastSiNumberValidated = string.Empty;
+            _lastComponentIDValidated = Guid.Empty;
         }
 
         public List<ProjectDetail> Components
@@ -273,8 +272,9 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 {
                     // Error occurs attempting to contact the web service
                     InternalLogger.LogError("IsSiNumberInUse", 5001, string.Format("Could not get the status for SI Number {0} in {1} due to an invalid or expired session.", siNumber, region), sessionException);
-                    // After an invalid session the result stays false, so the number is still
-                    // cached as validated below.
+                    // After an invalid session the number counts as in use, so it is neither
+                    // cached nor accepted.
+                    isSiNumberInUse = true;
                     OnWorkCompleted(WorkState.Error);
                 }
                 catch (Exception ex)
@@ -332,8 +332,8 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 {
                     // Error occurs attempting to contact the web service
                     InternalLogger.LogError("IsComponentIDInUse", 5001, string.Format("Could not get the status for componentID {0} due to an invalid or expired session.", componentID ), sessionException);
-                    // As with SI numbers, an invalid session leaves the result false and caches
-                    // the ID.
+                    // As with SI numbers, an invalid session counts the ID as in use.
+                    isComponentIDInUse = true;
                     OnWorkCompleted(WorkState.Error);
                 }
                 catch (Exception ex)
@@ -438,8 +438,12 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 MainApplicationViewModel.SetBusyIndicator(Torritix.RALVORIA.ImageUploader.Client.Properties.Resources.BusyIndicatorText, 0);
                 // Projects must load first: LoadComponents drops components whose SI number is
                 // already in _projects.
-                LoadProjects();
-                LoadComponents(); 
+                // A failed load has already been reported to the workflow, so nothing more is
+                // loaded or shown.
+                if (!LoadProjects() || !LoadComponents())
+                {
+                    return;
+                }
                 
                 // The "no accounts" error shows only when both lists are empty; one empty list is
                 // enough to continue.
@@ -464,9 +468,9 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             }
         }
         /// <summary>
-        /// This method loads the projects into the Projects list
+        /// This method loads the projects into the Projects list; false when loading failed
         /// </summary>
-        private void LoadProjects()
+        private bool LoadProjects()
         {
             try
             {
@@ -486,13 +490,13 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                         if (!canContinue)
                         {
                             InternalLogger.LogInfo(GetType().Name, "No email account found in GPT.");
-                            return;
+                            return true;
                         }
 
                         if (Projects == null || Projects.Count == 0)
                         {
                             InternalLogger.LogInfo(GetType().Name, "No si numbers returned for the given email.");
-                            return;
+                            return true;
                         }
 
                         InternalLogger.LogInfo(GetType().Name, "Getting of SI Numbers returned {0} results.", Projects.Count);
@@ -509,6 +513,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 // An expired session sends the workflow to the Expired state instead of showing an
                 // error dialog.
                 OnWorkCompleted(WorkState.Expired);
+                return false;
             }
             catch (InvalidClientAccessException)
             {
@@ -522,7 +527,9 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
                 MessageBox.Show(Torritix.RALVORIA.ImageUploader.Client.Properties.Resources.c_SISelectionPage_ErrorGettingAccounts, Torritix.RALVORIA.ImageUploader.Client.Properties.Resources.c_SISelectionPage_MessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Hand);
                 OnWorkCompleted(WorkState.Error);
+                return false;
             }
+            return true;
         }
 
         /// <summary>
@@ -545,9 +552,9 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
         }
 
         /// <summary>
-        /// This method loads the components into the Components list
+        /// This method loads the components into the Components list; false when loading failed
         /// </summary>
-        private void LoadComponents()
+        private bool LoadComponents()
         {
             try
             {
@@ -565,13 +572,13 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                         if (!canContinue)
                         {
                             InternalLogger.LogInfo(GetType().Name, "No email account found in CTM.");
-                            return;
+                            return true;
                         }
 
                         if (Components == null || Components.Count == 0)
                         {
                             InternalLogger.LogInfo(GetType().Name, "No components returned for the given email.");
-                            return;
+                            return true;
                         }
 
                         // The filtered list replaces the loaded one; if all are filtered out,
@@ -593,6 +600,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 // Show the expired session prompt.
                 InternalLogger.LogError(GetType().Name, 5002, "Could not get the Components list due to an expired session.", sessionException);
                 OnWorkCompleted(WorkState.Expired);
+                return false;
             }
             catch (InvalidClientAccessException)
             {
@@ -605,7 +613,9 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
                 MessageBox.Show(Torritix.RALVORIA.ImageUploader.Client.Properties.Resources.c_SISelectionPage_ErrorGettingAccounts, Torritix.RALVORIA.ImageUploader.Client.Properties.Resources.c_SISelectionPage_MessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Hand);
                 OnWorkCompleted(WorkState.Error);
+                return false;
             }
+            return true;
         }
 
        

@@ -204,9 +204,16 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             var seenGuideLog = Path.Combine(_applicationDirectory, _userGuideLogFile);
             var firstLoad = !File.Exists(seenGuideLog);
             // Rewritten on every load, so only the first load after the file goes missing returns
-            // true. This needs write access to the application directory, and a failure here
-            // throws from the constructor.
-            File.WriteAllText(seenGuideLog, DateTime.UtcNow.ToString());
+            // true. Without write access to the application directory the file stays missing and
+            // the guide shows on every load.
+            try
+            {
+                File.WriteAllText(seenGuideLog, DateTime.UtcNow.ToString());
+            }
+            catch (Exception ex)
+            {
+                InternalLogger.LogWarning("FirstLoad", "Could not write {0}: {1}", seenGuideLog, ex.Message);
+            }
             return firstLoad;
         }
 

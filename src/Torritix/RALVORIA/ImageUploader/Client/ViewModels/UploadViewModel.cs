@@ -64,7 +64,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             string messageStm = new StackTrace().ToString();
             // The length is capped so that Substring never goes past the end of the trace.
             int len = messageStm.Length < MAX_LEN_LOG ? messageStm.Length : MAX_LEN_LOG;
-            InternalLogger.LogInfo("UploadViewModel.Deactivate1", "Stack trace [{0}]" + messageStm.Substring(0, len));
+            InternalLogger.LogInfo("UploadViewModel.Deactivate1", "Stack trace [{0}]", messageStm.Substring(0, len));
             StopHybirEngine();
             CleanUp();
         }
@@ -72,6 +72,10 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
         public override void Reset()
         {
             ProgressValue = 0;            
+            _startTime = DateTime.MinValue;
+            _currentBlock = 0;
+            _totalBlocks = 0;
+            _currentProcessStep = default(TransferProcessStep);
             base.Reset();
         }
 
@@ -119,7 +123,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             {
                 string messageStm = new StackTrace().ToString();
                 int len = messageStm.Length < MAX_LEN_LOG ? messageStm.Length : MAX_LEN_LOG;
-                InternalLogger.LogInfo("UploadViewModel.HybirProcessOnStateChanged", "Stack trace [{0}]" + messageStm.ToString().Substring(0, len));
+                InternalLogger.LogInfo("UploadViewModel.HybirProcessOnStateChanged", "Stack trace [{0}]", messageStm.ToString().Substring(0, len));
 
                 // Engine completion marks the page only PartialComplete.
                 OnWorkCompleted(WorkState.PartialComplete);
@@ -129,6 +133,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
         protected override void HybirProcessOnStepChanged(object sender, HybirProcessStepEventArgs args)
         {
             TransferProcessStep receivedTransferStep = args.Step;
+            TransferProcessStep previousTransferStep = _currentProcessStep;
             // Initialize all threads with current application culture
             Thread.CurrentThread.CurrentUICulture = new CultureInfo(culture);
 
@@ -166,12 +171,13 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                     ProgressValue = (int)(_currentBlock / (double)_totalBlocks * 100);
                 }
 
-                UploadStatus = string.Format(Properties.Resources.c_UploadPage_Uploading, _progress, _currentBlock, _totalBlocks, (DateTime.Now - _startTime).ToString("hh\\:mm\\:ss"));
+                TimeSpan elapsed = DateTime.Now - _startTime;
+                UploadStatus = string.Format(Properties.Resources.c_UploadPage_Uploading, _progress, _currentBlock, _totalBlocks, ((int)elapsed.TotalHours).ToString("00") + elapsed.ToString("\\:mm\\:ss"));
             }
 
-            // 100% and the completion log entry come only when Finalize arrives with every counted
-            // block sent; 0 of 0 also passes.
-            if (receivedTransferStep == TransferProcessStep.Finalize && _currentBlock == _totalBlocks)
+            // 100% and the completion log entry come only when Finalize first arrives with every
+            // counted block sent; 0 of 0 also passes.
+            if (receivedTransferStep == TransferProcessStep.Finalize && previousTransferStep != TransferProcessStep.Finalize && _currentBlock == _totalBlocks)
             {
                 ProgressValue = 100;                
                 CreateEventLogEntry(ProjectData.ProjectGuid, "Upload Complete", "Upload Complete.");

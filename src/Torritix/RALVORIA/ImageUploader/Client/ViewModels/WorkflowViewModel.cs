@@ -29,6 +29,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
         private readonly IValidatorFactory _validatorFactory;
         private readonly IContentPageFactory _itemFactory;
         private readonly IPageViewModelFactory _modelFactory;
+        private readonly ProjectData _projectData;
 
         private int _index;
         private bool _canMoveForward;
@@ -68,6 +69,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             this._validatorFactory = validatorFactory;
             this._itemFactory = contentFactory;
             this._modelFactory = modelFactory;
+            this._projectData = projectData;
             // LoadPageItems calls NextPage, which then advances this to the first displayable
             // page.
             this._index = -1; // set to -1 so NextPage knows to move this to 0.
@@ -260,7 +262,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
         /// <summary>
         /// Resets every page model, then the shared ProjectData once. All models hold the same
-        /// MainApplicationViewModel instance, so the first model found is enough.
+        /// ProjectData instance, so the first model found is enough.
         /// </summary>
         public void ResetWorkflow()
         {
@@ -353,9 +355,9 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 PageViewModelBase model = userControl.DataContext as PageViewModelBase;
                 if (model != null)
                 {
-                    // Every page shares the application-wide ProjectData, which is what lets
-                    // ResetWorkflow reset it once.
-                    model.ProjectData = MainApplicationViewModel.Instance.ProjectData;
+                    // Every page shares the given ProjectData, or else the application-wide one,
+                    // which is what lets ResetWorkflow reset it once.
+                    model.ProjectData = this._projectData ?? MainApplicationViewModel.Instance.ProjectData;
                     model.CanMoveBack = page.CanMoveBack;
                 }
                 else
@@ -538,12 +540,16 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
         {
             Mouse.OverrideCursor = Cursors.Wait;
 
-            // A page that fails to initialize sends the wizard back to page 0. The wait cursor set
-            // above is then cleared only by page 0's own DisplayPage.
+            // A page that fails to initialize sends the wizard back to page 0; page 0 failing is
+            // left as it is, to be tried again by the next reset.
             if (!page.ContentPage.Initialize())
             {
                 //reset the page to the first page then return
-                this.SetCurrentPage(0);
+                if (this._index != 0)
+                {
+                    this.SetCurrentPage(0);
+                }
+                Mouse.OverrideCursor = null;
                 return;
             }
 
