@@ -467,7 +467,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
         private void NextPage()
         {
             // Already on the last page: do nothing. A trailing page that does not require display
-            // therefore leaves _index on the previous page.
+            // still becomes _index, while the page before it stays shown.
             if ((this._index + 1) >= this._pages.Count)
             {
                 return;
