@@ -24,12 +24,12 @@ namespace FileTransfer
 
       var result = new List<byte>();
 
-      var client = new WebClient();
-
+      using ( var client = new WebClient() )
       using ( var stream = await client.OpenReadTaskAsync( urlToDownload ) )
       {
         var buffer = new byte[BufferSize];
-        totalBytes = int.Parse( client.ResponseHeaders[HttpResponseHeader.ContentLength] );
+        //stays 0 when the server sends no length, e.g. in chunked transfer
+        int.TryParse( client.ResponseHeaders[HttpResponseHeader.ContentLength], out totalBytes );
         while ( true )
         {
           int bytesRead = await stream.ReadAsync( buffer, 0, buffer.Length );
@@ -66,11 +66,8 @@ namespace FileTransfer
       sc.OnGetMD5Completed += delegate(GetMD5CompletedEventArgs e) { 
           MD5 = e.Result;
       };
-      sc.GetMD5(token, id);
-      do
-      {
-          
-      }while(MD5 == "");
+      //waits until the service has answered; a failed call throws here
+      sc.GetMD5(token, id).GetAwaiter().GetResult();
       return MD5;
     }
 

@@ -222,58 +222,71 @@ namespace FileTransfer
             _progressBar.Visibility = ViewStates.Visible;
             downloadingInProgress = true;
             Android.Util.SparseBooleanArray chcked = fileView.CheckedItemPositions;
-            for ( int i = 0; i < fileView.Count; i++ )
+            //the list shown when downloading started, as the refresh may replace ReceivedFiles meanwhile
+            WcfService1.FileListModel[] received = ReceivedFiles;
+            try
             {
-              if ( chcked.Get( i ) || all )
+              for ( int i = 0; i < received.Length; i++ )
               {
-                var e = await DownloadFiles( FileTransfer.Addons.Token, ReceivedFiles[i].Id );
-                var path = SettingsFile.GetOption( SettingsFile.Option.downloadPath );
-                path = Path.Combine(path, Path.GetFileName(ReceivedFiles[i].FileName));
-                File.Create(path).Close();
-                File.WriteAllBytes( path, e );
-                //MD5 stuff
-                string MD5 = DownloadHelper.GetMD5( Addons.Token, ReceivedFiles[i].Id);
-                var readMD5 = OtherMethods.checkMD5(new MemoryStream(e));
-                if ( MD5 != readMD5)
+                if ( chcked.Get( i ) || all )
                 {
-                  AlertDialog.Builder alert = new AlertDialog.Builder( Activity );
-                  alert.SetTitle( Resources.GetString( Resource.String.MD5Error_Title ) );
-                  alert.SetMessage( Resources.GetString( Resource.String.MD5Corrupted_Content ) );
-                  alert.SetPositiveButton( Resources.GetString( Resource.String.MD5Corrupted_Positive ), delegate( object senderAlert, DialogClickEventArgs args ) {
-                      i--;
-                  } );
-                  alert.SetNegativeButton( Resources.GetString( Resource.String.MD5Corrupted_Negative ), delegate( object senderAlert, DialogClickEventArgs args ) {
-                    
-                  } );
-                  alert.Show();
-                }
-                else
-                {
-                  //open file
-                  Intent intent = new Intent();
-                  intent.SetAction( Intent.ActionView );
+                  var e = await DownloadFiles( FileTransfer.Addons.Token, received[i].Id );
+                  var path = SettingsFile.GetOption( SettingsFile.Option.downloadPath );
+                  path = Path.Combine(path, Path.GetFileName(received[i].FileName));
+                  File.Create(path).Close();
+                  File.WriteAllBytes( path, e );
+                  //MD5 stuff
+                  string MD5 = DownloadHelper.GetMD5( Addons.Token, received[i].Id);
+                  var readMD5 = OtherMethods.checkMD5(new MemoryStream(e));
+                  if ( MD5 != readMD5)
+                  {
+                    AlertDialog.Builder alert = new AlertDialog.Builder( Activity );
+                    alert.SetTitle( Resources.GetString( Resource.String.MD5Error_Title ) );
+                    alert.SetMessage( Resources.GetString( Resource.String.MD5Corrupted_Content ) );
+                    //the loop waits for the answer, so Again downloads the same file once more
+                    var answered = new TaskCompletionSource<bool>();
+                    alert.SetPositiveButton( Resources.GetString( Resource.String.MD5Corrupted_Positive ), delegate( object senderAlert, DialogClickEventArgs args ) {
+                        i--;
+                        answered.SetResult( true );
+                    } );
+                    alert.SetNegativeButton( Resources.GetString( Resource.String.MD5Corrupted_Negative ), delegate( object senderAlert, DialogClickEventArgs args ) {
+                        answered.SetResult( true );
+                    } );
+                    alert.Show().CancelEvent += delegate { answered.SetResult( true ); };
+                    await answered.Task;
+                  }
+                  else
+                  {
+                    //open file
+                    Intent intent = new Intent();
+                    intent.SetAction( Intent.ActionView );
 
-                  string mime = (from a in OtherMethods.mimeTypes
-                                    where a.Key == Path.GetExtension( path )
-                                    select a.Value).SingleOrDefault() ?? "*/*";
+                    string mime = (from a in OtherMethods.mimeTypes
+                                      where a.Key == Path.GetExtension( path )
+                                      select a.Value).SingleOrDefault() ?? "*/*";
 
-                  intent.SetDataAndType( Android.Net.Uri.Parse( "file://" + path ), mime );
-                  PendingIntent pIntent = PendingIntent.GetActivity( Activity, 0, intent, PendingIntentFlags.OneShot );
-                  //Notification
-                  Android.Support.V4.App.NotificationCompat.Builder builder = new Android.Support.V4.App.NotificationCompat.Builder( Activity )
-                      .SetAutoCancel( true ) //automatic closing on click
-                      .SetContentIntent( pIntent ) //additional action
-                      .SetContentTitle( Resources.GetString( Resource.String.FileExchange ) )
-                      .SetSmallIcon( Resource.Drawable.icon ) //icon
-                      .SetContentText( ReceivedFiles[i].FileName );
-                  //generaing notification
-                  var notification = builder.Build();
-                  var manager = (NotificationManager) Activity.GetSystemService( Android.Content.Context.NotificationService );
-                  manager.Notify( i, notification );
+                    intent.SetDataAndType( Android.Net.Uri.Parse( "file://" + path ), mime );
+                    PendingIntent pIntent = PendingIntent.GetActivity( Activity, 0, intent, PendingIntentFlags.OneShot );
+                    //Notification
+                    Android.Support.V4.App.NotificationCompat.Builder builder = new Android.Support.V4.App.NotificationCompat.Builder( Activity )
+                        .SetAutoCancel( true ) //automatic closing on click
+                        .SetContentIntent( pIntent ) //additional action
+                        .SetContentTitle( Resources.GetString( Resource.String.FileExchange ) )
+                        .SetSmallIcon( Resource.Drawable.icon ) //icon
+                        .SetContentText( received[i].FileName );
+                    //generaing notification
+                    var notification = builder.Build();
+                    var manager = (NotificationManager) Activity.GetSystemService( Android.Content.Context.NotificationService );
+                    manager.Notify( i, notification );
+                  }
                 }
               }
+              ToastShow( Resources.GetString( Resource.String.DownloadedToDownloadPath ), ToastLength.Long );
             }
-            ToastShow( Resources.GetString( Resource.String.DownloadedToDownloadPath ), ToastLength.Long );
+            catch ( Exception ex )
+            {
+              ShowAlert( ex.Message );
+            }
             downloadingInProgress = false;
             _progressBar.Visibility = ViewStates.Invisible;
           }
@@ -298,7 +311,7 @@ namespace FileTransfer
     /// <param name="str">content of alert</param>
     public void ShowAlert( string str )
     {
-      AlertDialog.Builder alert = new AlertDialog.Builder( Activity.Application );
+      AlertDialog.Builder alert = new AlertDialog.Builder( Activity );
       alert.SetMessage( str );
       alert.SetPositiveButton( "OK", ( senderAlert, args ) => {} );
       Activity.RunOnUiThread( () => {
@@ -343,13 +356,12 @@ namespace FileTransfer
           sc = new ServiceConnector();
           sc.ListFiles( Addons.Token );
           sc.OnListFileCompleted += Sc_OnListFileCompleted;
-          System.Threading.Thread.Sleep( 2000 );
         }
         else
         {
           ThrowError( ErrorType.NoInternetConn );
         }
-        
+        System.Threading.Thread.Sleep( 2000 );
       }
     }
     /// <summary>
@@ -491,7 +503,15 @@ namespace FileTransfer
     /// </summary>
     private void WebClient_UploadFileCompleted( object sender, UploadFileCompletedEventArgs e )
     {
-      if ( Addons.files?.Count > 1 )
+      ( (WebClient) sender ).Dispose();
+      if ( e.Error != null )
+      {
+        //the file stays first in the queue, to be sent again
+        ShowAlert( e.Error.Message );
+        _progressBar.Visibility = ViewStates.Invisible;
+        uploadingInProgress = false;
+      }
+      else if ( Addons.files?.Count > 1 )
       {
         ToastShow( Addons.files[0].FileName + " " +
                  Resources.GetString( Resource.String.Sent ), ToastLength.Long );
@@ -501,9 +521,13 @@ namespace FileTransfer
       }
       else
       {
-        ToastShow( Addons.files[0].FileName + " " +
-                 Resources.GetString( Resource.String.LastSent ), ToastLength.Long );
-        Addons.files.RemoveAt( 0 );
+        //the queue may have been cleared while the file was sent
+        if ( Addons.files?.Count > 0 )
+        {
+          ToastShow( Addons.files[0].FileName + " " +
+                   Resources.GetString( Resource.String.LastSent ), ToastLength.Long );
+          Addons.files.RemoveAt( 0 );
+        }
         RefreshList( new List<string>(), Android.Resource.Layout.SimpleListItem1 );
         _progressBar.Visibility = ViewStates.Invisible;
         button2.Visibility = ViewStates.Invisible;

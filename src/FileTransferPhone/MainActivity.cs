@@ -221,11 +221,25 @@ namespace FileTransfer
                             // which is why there are two branches.
                             for (int i = 0; i < data.ClipData.ItemCount; i++)
                             {
-                                string filepath = GetPath.getPath(Application.Context, data.ClipData.GetItemAt(i).Uri);
-                                if (!Addons.files.Select(file => file.FileName).ToList().Contains(Path.GetFileName(filepath)))
+                                try
                                 {
-                                byte[] image = System.IO.File.ReadAllBytes(filepath);
-                                Addons.files.Add(new FileModel(Path.GetFileName(filepath), image, filepath));
+                                    string filepath = GetPath.getPath(Application.Context, data.ClipData.GetItemAt(i).Uri);
+                                    if (!Addons.files.Select(file => file.FileName).ToList().Contains(Path.GetFileName(filepath)))
+                                    {
+                                    byte[] image = System.IO.File.ReadAllBytes(filepath);
+                                    if (image.LongLength > 5242880L)
+                                    {
+                                        RunOnUiThread(() => Toast.MakeText(Application.Context, Application.Context.Resources.GetString(Resource.String.file_error), ToastLength.Short).Show());
+                                    }
+                                    else
+                                    {
+                                    Addons.files.Add(new FileModel(Path.GetFileName(filepath), image, filepath));
+                                    }
+                                    }
+                                }
+                                catch
+                                {
+                                    RunOnUiThread(() => Toast.MakeText(Application.Context, Application.Context.Resources.GetString(Resource.String.empty_file), ToastLength.Short).Show());
                                 }
                             }
                             RunOnUiThread(() => {

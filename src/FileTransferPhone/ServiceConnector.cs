@@ -49,9 +49,9 @@ namespace FileTransfer
             Task.Run(() => Raise(() => OnListTextCompleted, new ListTextCompletedEventArgs(Call<string[]>("ListTexts?token=" + Uri.EscapeDataString(token)))));
         }
 
-        public void GetMD5(string token, int id)
+        public Task GetMD5(string token, int id)
         {
-            Task.Run(() => Raise(() => OnGetMD5Completed, new GetMD5CompletedEventArgs(Call<string>("GetMD5?token=" + Uri.EscapeDataString(token) + "&id=" + id))));
+            return Task.Run(() => Raise(() => OnGetMD5Completed, new GetMD5CompletedEventArgs(Call<string>("GetMD5?token=" + Uri.EscapeDataString(token) + "&id=" + id))));
         }
 
         public void SendText(string token, string text)

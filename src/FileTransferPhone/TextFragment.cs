@@ -89,25 +89,27 @@ namespace FileTransfer
 
         private void ListBox1_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
-            // Looks for domain-like text anywhere in the item: 2 to 256 allowed characters, a dot,
-            // then 2 to 6 letters, as in "example.com/page".
-            string pattern = @"[-a-zA-Z0-9@:%._\+~#=]{2,256}\.[a-z]{2,6}\b([-a-zA-Z0-9@:%_\+.~#?&//=]*)";
+            // Looks for domain-like text anywhere in the item, with its scheme if it has one: 2 to
+            // 256 allowed characters, a dot, then 2 to 6 letters, as in "example.com/page".
+            string pattern = @"((https?|ftp)://)?[-a-zA-Z0-9@:%._\+~#=]{2,256}\.[a-z]{2,6}\b([-a-zA-Z0-9@:%_\+.~#?&//=]*)";
             string text = (string)listBox1.GetItemAtPosition(e.Position);
             Match m = Regex.Match(text, pattern, RegexOptions.IgnoreCase);
             if (m.Success)
             {
-                // Polling pauses while the dialog is open; each dialog button starts it again.
+                // Polling pauses while the dialog is open; each dialog button, or closing it, starts
+                // it again. Open opens the matched link, not the whole item.
                 Addons.listText = false;
                 AlertDialog.Builder alert = new AlertDialog.Builder(Activity);
                 alert.SetTitle(Resources.GetString(Resource.String.uri_action));
                 alert.SetMessage(Resources.GetString(Resource.String.open_uri) + " " + text);
                 alert.SetPositiveButton(Resources.GetString(Resource.String.open), (senderAlert, args) =>
                 {
-                    if (!text.Contains("http://") && !text.Contains("https://") && !text.Contains("ftp://"))
+                    string link = m.Value;
+                    if (!link.Contains("http://") && !link.Contains("https://") && !link.Contains("ftp://"))
                     {
-                        text = "http://" + text;
+                        link = "http://" + link;
                     }
-                    Android.Net.Uri uri = Android.Net.Uri.Parse(text);
+                    Android.Net.Uri uri = Android.Net.Uri.Parse(link);
                     Intent intent = new Intent(Intent.ActionView, uri);
                     StartActivity(intent);
                     StartListingTexts();
@@ -116,7 +118,9 @@ namespace FileTransfer
                     CopyToClipboard(text);
                     StartListingTexts();
                 });
-                alert.Create().Show();
+                AlertDialog dialog = alert.Create();
+                dialog.CancelEvent += (senderAlert, args) => StartListingTexts();
+                dialog.Show();
             }
             else
             {
@@ -151,13 +155,14 @@ namespace FileTransfer
                 {
                     if (OtherMethods.IsOnline((ConnectivityManager)Activity.GetSystemService("connectivity")))
                     {
-                      // The network call runs off the UI thread; the input is cleared only after
-                      // SendText returns.
+                      // The network call runs off the UI thread; the sent text is taken out of the
+                      // input only after SendText returns, so what was typed meanwhile stays.
+                      string text = textBox2.Text;
                       new Task(() =>
                     {
                         var sc = new ServiceConnector();
-                        sc.SendText(Addons.Token, textBox2.Text);
-                        Activity.RunOnUiThread(() => textBox2.Text = "");
+                        sc.SendText(Addons.Token, text);
+                        Activity.RunOnUiThread(() => textBox2.Text = textBox2.Text.StartsWith(text) ? textBox2.Text.Substring(text.Length) : textBox2.Text);
                      }).Start();
 
                   }
@@ -204,9 +209,9 @@ namespace FileTransfer
 
         private void ListTexts()
         {
-            // Ends when polling is switched off or no token is set; otherwise the service is asked
-            // every 2000 ms with a new connector.
-            while (Addons.listText && Addons.Token?.Length > 0)
+            // Ends when polling is switched off, no token is set or a newer loop has started;
+            // otherwise the service is asked every 2000 ms with a new connector.
+            while (Addons.listText && Addons.Token?.Length > 0 && Task.CurrentId == lister.Id)
             {
                 var sc = new ServiceConnector();
                 sc.ListTexts(Addons.Token);

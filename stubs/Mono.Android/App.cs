@@ -208,7 +208,12 @@ namespace Android.App
         internal string Message;
         internal readonly List<(string Text, EventHandler<DialogClickEventArgs> Handler)> Buttons = new List<(string, EventHandler<DialogClickEventArgs>)>();
 
+        /// <summary>Raised when the dialog is closed without a button, with the back key.</summary>
+        public event EventHandler CancelEvent;
+
         public void Show() => Phone.Open(this);
+
+        internal void Cancel() => CancelEvent?.Invoke(this, EventArgs.Empty);
 
         public override string ToString()
         {

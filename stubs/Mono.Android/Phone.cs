@@ -425,7 +425,9 @@ namespace Android
                 }
                 else if (dialogs.Count > 0)
                 {
-                    dialogs.RemoveAt(dialogs.Count - 1);
+                    AlertDialog dialog = dialogs[dialogs.Count - 1];
+                    dialogs.Remove(dialog);
+                    dialog.Cancel();
                 }
                 else if (activities.Count > 1)
                 {
