@@ -74,9 +74,9 @@ namespace FileTransfer
 
             foreach (KeyValuePair<int, String> kvpFilePath in vLocalFilePathDictionary)
             {
-                // false marks a local file, which ProcessStart is allowed to open; InsertControl
-                // passes true for remote entries.
-                FileObjectEx ffObjEx = new FileObjectEx(kvpFilePath.Value, false);
+                // false marks a received local file, which ProcessStart is allowed to open; a file that
+                // failed keeps its remote path and stays marked remote (true), as in InsertControl.
+                FileObjectEx ffObjEx = new FileObjectEx(kvpFilePath.Value, kvpFilePath.Value == RemotingFileDictionary[kvpFilePath.Key]);
                 String FilePath = ffObjEx.FilePath;
                 FileControl fileControl = new FileControl(ffObjEx);
                 exRichTextBox_FileControls.InsertControl(fileControl);

@@ -268,6 +268,7 @@ namespace FileTransfer
                     this.exRichTextBox_FileControls.InsertControl(vFileControls);     //插入文件到RTB中                      
                 }
             }
+            dialog.Dispose();
         }
 
         //打开单个文件

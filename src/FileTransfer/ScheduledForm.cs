@@ -20,11 +20,11 @@ namespace FileTransfer
         /// <summary>
         /// 下载文件失败名单
         /// </summary>
-        private ArrayList DownFileErrorList;
+        private ArrayList DownFileErrorList = new ArrayList();
         public event EventHandler<MessageEventArgs> MessageRecived;
         private FtpConnection vFtpConnection;
         private ObjectClassEx vObjectClassEx;
-        private Dictionary<string, string> LoacationFileDictionary;
+        private Dictionary<string, string> LoacationFileDictionary = new Dictionary<string, string>();
         /// <summary>
         /// 定时消息文件夹
         /// </summary>

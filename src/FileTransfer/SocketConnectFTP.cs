@@ -128,12 +128,18 @@ namespace FileTransfer
                 catch (Exception ex)
                 {
                     ErrorManagerBox.Show("ECSM0010042E", ex);
+                    clientSocket.Close();
                     return false;
                 }
 
                 Console.WriteLine("连接到FTP服务器{0}成功！", ftpServerIP);
                 SendCommand("USER " + ftpUserID, clientSocket, 331);
-                SendCommand("PASS " + ftpPassword, clientSocket, 230);
+                if (SendCommand("PASS " + ftpPassword, clientSocket, 230) < 0)
+                {
+                    //登录被拒绝
+                    clientSocket.Close();
+                    return false;
+                }
                 if (remotingDirpath.Trim() != "")
                 {
                     SendCommand("MKD " + remotingDirpath, clientSocket, 257);
@@ -143,11 +149,18 @@ namespace FileTransfer
                 string strFile = fileInf.FullName;
                 Socket dataSocket = this.createDataSocket(clientSocket);
                 string strRemotingFileName = System.IO.Path.GetFileName(strFile);
-                SendCommand("STOR " + strRemotingFileName, clientSocket, 150);
+                if (SendCommand("STOR " + strRemotingFileName, clientSocket, 150) < 0)
+                {
+                    //服务器拒绝保存
+                    dataSocket.Close();
+                    clientSocket.Close();
+                    return false;
+                }
+                FileStream inFs = null;
                 try
                 {
                     //发送数据流
-                    FileStream inFs = new FileStream(vLoctionFilePath, FileMode.Open, FileAccess.Read);
+                    inFs = new FileStream(vLoctionFilePath, FileMode.Open, FileAccess.Read);
                     byte[] bufferByte = new byte[512];
                     int nReadSize;
                     while ((nReadSize = inFs.Read(bufferByte, 0, bufferByte.Length)) > 0)
@@ -160,6 +173,9 @@ namespace FileTransfer
                 catch (Exception ex)
                 {
                     ErrorManagerBox.Show("ECSM0010043E", ex);
+                    if (inFs != null) inFs.Close();
+                    dataSocket.Close();
+                    clientSocket.Close();
                     return false;
                 }
 
@@ -203,10 +219,13 @@ namespace FileTransfer
             string ftpUserID = remoteUser;
             string ftpPassword = remotePass;
             int ftpPort = remotePort;
+            Socket clientSocket = null;
+            Socket dataSocket = null;
+            FileStream fileStream = null;
             try
             {
 
-                Socket clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 IPEndPoint ep = new IPEndPoint(IPAddress.Parse(ftpServerIP), ftpPort);//远程端口号
 
                 try
@@ -223,28 +242,39 @@ namespace FileTransfer
                 catch (Exception ex)
                 {
                     ErrorManagerBox.Show("ECSM0010044E", ex);
+                    clientSocket.Close();
                     return false;
                 }
 
                 Console.WriteLine("连接到FTP服务器{0}成功！", ftpServerIP);
                 SendCommand("USER " + ftpUserID, clientSocket, 331);
-                SendCommand("PASS " + ftpPassword, clientSocket, 230);
+                if (SendCommand("PASS " + ftpPassword, clientSocket, 230) < 0)
+                {
+                    //登录被拒绝
+                    clientSocket.Close();
+                    return false;
+                }
                 if (remotingDirpath.Trim() != "")
                 {
                     SendCommand("CWD " + remotingDirpath, clientSocket, 250);
                 }
                 SendCommand("TYPE I", clientSocket, 200);//二进制传输，与上传相同
-                Socket dataSocket = this.createDataSocket(clientSocket);
+                dataSocket = this.createDataSocket(clientSocket);
 
                 //下载文件 
                 long lTotalBytes = 0;
                 SendCommand("REST " + lTotalBytes, clientSocket, 350);
 
-                SendCommand("RETR " + ClientFileName, clientSocket, 150);
+                if (SendCommand("RETR " + ClientFileName, clientSocket, 150) < 0)
+                {
+                    //文件不存在或无权读取
+                    dataSocket.Close();
+                    clientSocket.Close();
+                    return false;
+                }
                 byte[] bufferByte = new byte[1024];
                 int nReadNum = 0;
                 int nTotalNum = 0;
-                FileStream fileStream = null;
                 string strLoacalFilePath = Path.GetFullPath(Path.Combine(LocationDirPath, ClientFileName));
                 if (!IsUnderDirectory(LocationDirPath, strLoacalFilePath))
                 {
@@ -283,6 +313,9 @@ namespace FileTransfer
             }
             catch (Exception ex)
             {
+                if (fileStream != null) fileStream.Close();
+                if (dataSocket != null) dataSocket.Close();
+                if (clientSocket != null) clientSocket.Close();
                 ErrorManagerBox.Show("ECSM0010045E", ex);
                 this.OnTransferSucessMessage("", "", false);
             }
@@ -318,15 +351,27 @@ namespace FileTransfer
                 catch (Exception ex)
                 {
                     ErrorManagerBox.Show("ECSM0010046E", ex);
+                    clientSocket.Close();
                     return false;
                 }
 
                 Console.WriteLine("连接到FTP服务器{0}成功！", ftpServerIP);
                 SendCommand("USER " + ftpUserID, clientSocket, 331);
-                SendCommand("PASS " + ftpPassword, clientSocket, 230);
+                if (SendCommand("PASS " + ftpPassword, clientSocket, 230) < 0)
+                {
+                    //登录被拒绝
+                    clientSocket.Close();
+                    return false;
+                }
                 if (remotingDirpath.Trim() != "")
                     SendCommand("CWD " + remotingDirpath, clientSocket, 250);
-                SendCommand("DELE " + fileName, clientSocket, 250);
+                int nDeleReply = SendCommand("DELE " + fileName, clientSocket, 250);
+                clientSocket.Close();
+                if (nDeleReply < 0)
+                {
+                    //删除被拒绝
+                    return false;
+                }
                 string strFTPPath;
                 if (remotingDirpath.Trim() != "")
                 {
@@ -409,9 +454,10 @@ namespace FileTransfer
             //Send data        
             clientSocket.Send(bCmd, bCmd.Length, SocketFlags.None);
             strMsg = reply(clientSocket);
-            if (Convert.ToInt32(strMsg.Substring(0, 3)) != value)
+            //回应码首位（回应类别）不同为失败，返回-1；如传输开始回应125与150同类
+            if (strMsg.Substring(0, 1) != value.ToString().Substring(0, 1))
             {
-                return 0;
+                return -1;
             }
             else
             {
@@ -488,6 +534,10 @@ namespace FileTransfer
             catch (Exception ex)
             {
                 ErrorManagerBox.Show("ECSM0010049E", ex);
+                //与PASV失败相同，关闭连接并返回null
+                s.Close();
+                clientSocket.Close();
+                return null;
             }
             return s;
         }

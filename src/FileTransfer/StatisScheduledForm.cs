@@ -89,6 +89,7 @@ namespace FileTransfer
             statusStrip_Status.Visible = true;
             AccpentDelegate vAccpentDelegate = new AccpentDelegate(Accepent);
             object[] myArray = new object[1];
+            myArray[0] = exRichTextBox_MessageText;
             // Invoke runs Accepent on the UI thread and blocks until it returns, so the status
             // strip is hidden only after the file list has been rebuilt.
             this.Invoke(vAccpentDelegate, myArray);
@@ -99,6 +100,7 @@ namespace FileTransfer
             // The error list is reset on every accept, so failures from an earlier run are not
             // reported again.
             DownFileErrorList = new ArrayList();
+            RecovedFiles(exRichTextBox_FileControls, vObjectClassEx.RemotingFileControlDictionary, vLocationDirPath);
             RefreshInsertControl(exRichTextBox_FileControls, vObjectClassEx.LocationFileControlDictionary);
 
         }
@@ -179,6 +181,8 @@ namespace FileTransfer
         private Dictionary<int, string> GetLocationFileDictionary()
         {
             Dictionary<int, string> LocationFileDictionary = new Dictionary<int, string>();
+            foreach (KeyValuePair<int, string> item in vObjectClassEx.RemotingFileControlDictionary)
+                LocationFileDictionary.Add(item.Key, LoacationFileDictionary[item.Value]);
             return LocationFileDictionary;
         }
 

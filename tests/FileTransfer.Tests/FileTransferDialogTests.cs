@@ -143,6 +143,48 @@ namespace FileTransfer.Tests
         }
 
         [Fact]
+        public void RefusedStoreAndMissingFile_AreReportedAsFailed()
+        {
+            // The server cannot store r.txt where a folder of that name is, and has no missing.txt.
+            Directory.CreateDirectory(Path.Combine(server.Root, "inbox", "r.txt"));
+            string r = LocalFile("r.txt", new byte[] { 1 });
+            string kept = LocalFile("missing.txt", new byte[] { 3 });
+
+            using (Dialogs dialogs = new Dialogs())
+            {
+                ObjectClassEx sent = Click(UploadForm(NewMessage(), server.Parameters(FtpServer.Password), r), "button_Accpent");
+                Assert.Equal(new[] { "发送以下文件【r.txt】失败" }, dialogs.Boxes);
+                Assert.Equal("", sent.RemotingFileControlDictionary.Values.Single());
+
+                ObjectClassEx message = NewMessage();
+                message.LocationDirPath = localDir;
+                message.RemotingFileControlDictionary = new Dictionary<int, string> { { 0, string.Format("ftp://127.0.0.1:{0}/inbox/missing.txt", server.Port) } };
+                Form_DownLoad download = new Form_DownLoad(message, server.Parameters(FtpServer.Password));
+                download.Show();
+                Click(download, "button_Send");
+                Assert.Equal("接收以下文件【missing.txt】失败", dialogs.Boxes.Last());
+                Assert.Equal(new byte[] { 3 }, File.ReadAllBytes(kept));
+            }
+        }
+
+        [Fact]
+        public void DeleteFile_RemovesTheFileAndClosesItsConnection()
+        {
+            Directory.CreateDirectory(Path.Combine(server.Root, "inbox"));
+            File.WriteAllBytes(Path.Combine(server.Root, "inbox", "d.txt"), new byte[] { 4 });
+            FTPServerParmsgEx parameters = server.Parameters(FtpServer.Password);
+            SocketConnectFTP ftp = new SocketConnectFTP { RemoteHost = parameters.RemoteHost, RemotePort = parameters.RemotePort, RemoteUser = parameters.RemoteUser, RemotePass = parameters.RemotePass, RemotingDirpath = "inbox", LocationDirPath = localDir };
+            Func<int> open = () => System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                .Count(c => c.RemoteEndPoint.Port == server.Port && c.State == System.Net.NetworkInformation.TcpState.Established);
+            int before = open();
+
+            Assert.True(ftp.DeleteFile("d.txt"));
+            Assert.False(File.Exists(Path.Combine(server.Root, "inbox", "d.txt")));
+            Assert.False(ftp.DeleteFile("d.txt"));
+            Assert.Equal(before, open());
+        }
+
+        [Fact]
         public void UploadForm_DoubleClickOnAFileControlOpensTheLocalFile()
         {
             // With no desktop's file opener, Mono starts the file itself: a script that leaves a mark.
@@ -184,6 +226,38 @@ namespace FileTransfer.Tests
             Assert.True(form.Confirmed);
             Assert.Equal(reserved, form.Reserved);
             Assert.Equal(DialogResult.OK, form.DialogResult);
+        }
+
+        [Fact]
+        public void ScheduledForms_TakeTheResultsOfTheirDownloads()
+        {
+            Directory.CreateDirectory(Path.Combine(server.Root, "inbox"));
+            File.WriteAllBytes(Path.Combine(server.Root, "inbox", "c.txt"), new byte[] { 2 });
+            string remote = string.Format("ftp://127.0.0.1:{0}/inbox/c.txt", server.Port);
+
+            using (Dialogs dialogs = new Dialogs())
+            {
+                // The scheduled message's connection reports a received and a failed file.
+                ScheduledForm scheduled = new ScheduledForm(NewMessage(), server.Parameters(FtpServer.Password));
+                FtpConnection connection = Dialogs.Field<FtpConnection>(scheduled, "vFtpConnection");
+                connection.DownLoadFile(remote, localDir);
+                connection.DownLoadFile(remote.Replace("c.txt", "missing.txt"), localDir);
+                Assert.Equal(new[] { "missing.txt" }, Dialogs.Field<System.Collections.ArrayList>(scheduled, "DownFileErrorList").Cast<string>());
+
+                // Accepting the statistics receives its files into the save folder.
+                ObjectClassEx message = NewMessage();
+                message.LocationDirPath = Path.Combine(localDir, "save");
+                Directory.CreateDirectory(message.LocationDirPath);
+                message.RemotingFileControlDictionary = new Dictionary<int, string> { { 0, remote } };
+                StatisScheduledForm statis = new StatisScheduledForm(message, server.Parameters(FtpServer.Password));
+                statis.Show();
+                ObjectClassEx received = null;
+                statis.MessageRecived += (s, e) => received = e.Message;
+                typeof(StatisScheduledForm).GetMethod("button_Send_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(statis, new object[] { null, EventArgs.Empty });
+                Assert.Equal(new[] { "接收文件完成" }, dialogs.Boxes);
+                Assert.Equal(new[] { Path.Combine(message.LocationDirPath, "c.txt") }, received.LocationFileControlDictionary.Values);
+                Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(Path.Combine(message.LocationDirPath, "c.txt")));
+            }
         }
 
         [Fact]
