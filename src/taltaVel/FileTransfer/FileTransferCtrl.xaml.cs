@@ -281,22 +281,22 @@ namespace taltaVel.FileTransfer
         /// </summary>
         public bool VerifyOS()
         {
-            bool is64BitProcess = false;
+            bool isWow64Process = false;
             try
             {
                 Process p = System.Diagnostics.Process.GetCurrentProcess();
                 IntPtr hProcess = p.Handle;
-                bool OSResult=NativeMethods.IsWow64Process(hProcess, ref is64BitProcess);
+                bool OSResult=NativeMethods.IsWow64Process(hProcess, ref isWow64Process);
                 if (OSResult == false)
 
-                    is64BitProcess = false;
+                    isWow64Process = false;
 
             }
             catch (Exception ex)
             {
 
             }
-            return is64BitProcess;
+            return isWow64Process;
         }
         private void launchWET(string s)
         {
@@ -333,8 +333,7 @@ namespace taltaVel.FileTransfer
         /// </summary>
         private void WoWRevert()
         {
-            IntPtr oldValue;
-            oldValue = IntPtr.Zero;
+            IntPtr oldValue = IntPtr.Zero;
             NativeMethods.Wow64DisableWow64FsRedirection(ref oldValue);
             string wetPath = Environment.ExpandEnvironmentVariables("%windir%\\system32\\migwiz\\migwiz.exe");
             ProcessStartInfo startInfo = new ProcessStartInfo(wetPath);
