@@ -61,7 +61,6 @@ namespace FileTransfer
             foreach (KeyValuePair<int, String> kvpFilePath in vRemotingFilePathDictionary)
             {
                 FileObjectEx ffObjEx = new FileObjectEx(kvpFilePath.Value, true);
-                String FilePath = ffObjEx.FilePath;
                 FileControl fileControl = new FileControl(ffObjEx);
                 exRichTextBox_FileControls.InsertControl(fileControl);
             }
@@ -77,7 +76,6 @@ namespace FileTransfer
                 // false marks a received local file, which ProcessStart is allowed to open; a file that
                 // failed keeps its remote path and stays marked remote (true), as in InsertControl.
                 FileObjectEx ffObjEx = new FileObjectEx(kvpFilePath.Value, kvpFilePath.Value == RemotingFileDictionary[kvpFilePath.Key]);
-                String FilePath = ffObjEx.FilePath;
                 FileControl fileControl = new FileControl(ffObjEx);
                 exRichTextBox_FileControls.InsertControl(fileControl);
             }

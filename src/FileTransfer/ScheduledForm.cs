@@ -105,7 +105,6 @@ namespace FileTransfer
             foreach (KeyValuePair<int,string> vLocalFilePath in vLocalFilePathDictionary)
             {
                 FileObjectEx vFileObjectEx = new FileObjectEx(vLocalFilePath.Value, false);
-                string FilePath = vFileObjectEx.FilePath;
                 FileControl vFileControl = new FileControl(vFileObjectEx);
                 exRichTextBox_FileControls.InsertControl(vFileControl);
             }

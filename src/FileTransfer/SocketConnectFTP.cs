@@ -165,7 +165,7 @@ namespace FileTransfer
                     int nReadSize;
                     while ((nReadSize = inFs.Read(bufferByte, 0, bufferByte.Length)) > 0)
                     {
-                        dataSocket.Send(bufferByte, (int)nReadSize, SocketFlags.None);
+                        dataSocket.Send(bufferByte, nReadSize, SocketFlags.None);
                         nTotalBytes += nReadSize;
                     }
                     inFs.Close();

@@ -56,7 +56,6 @@ namespace FileTransfer
             foreach (KeyValuePair<int, string> item in vRemotingFilePathDictionary)
             {
                 FileObjectEx vFileObjectEx = new FileObjectEx(item.Value, true);
-                string vLocationFilePath = vFileObjectEx.FilePath;
                 FileControl nFileControl = new FileControl(vFileObjectEx);
                 exRichTextBox_FileControls.InsertControl(nFileControl);
             }
@@ -68,7 +67,6 @@ namespace FileTransfer
             foreach (KeyValuePair<int, string> item in vLocalFilePathDictionary)
             {
                 FileObjectEx vFileObjectEx = new FileObjectEx(item.Value, false);
-                string vLocationFilePath = vFileObjectEx.FilePath;
                 FileControl nFileControl = new FileControl(vFileObjectEx);
                 exRichTextBox_FileControls.InsertControl(nFileControl);
             }
