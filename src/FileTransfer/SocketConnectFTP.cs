@@ -447,7 +447,7 @@ namespace FileTransfer
             }
             return strMsg;
         }
-        private int SendCommand(string usercommand, Socket clientSocket, int value)
+        private int SendCommand(string usercommand, Socket clientSocket, int expectedReplyCode)
         {
             string strMsg = "";
             byte[] bCmd = Encoding.GetEncoding(936).GetBytes((usercommand + "\r\n").ToCharArray());//转换命令为ANSI格式字节 
@@ -455,7 +455,7 @@ namespace FileTransfer
             clientSocket.Send(bCmd, bCmd.Length, SocketFlags.None);
             strMsg = reply(clientSocket);
             //回应码首位（回应类别）不同为失败，返回-1；如传输开始回应125与150同类
-            if (strMsg.Substring(0, 1) != value.ToString().Substring(0, 1))
+            if (strMsg.Substring(0, 1) != expectedReplyCode.ToString().Substring(0, 1))
             {
                 return -1;
             }
@@ -497,23 +497,23 @@ namespace FileTransfer
             }
             int istart = strMsg.IndexOf("(");
             int iend = strMsg.IndexOf(")");
-            string tmpMsg = strMsg.Substring(istart + 1, iend - istart - 1);
+            string addressText = strMsg.Substring(istart + 1, iend - istart - 1);
             int[] parts = new int[6];
 
-            int len = tmpMsg.Length;
+            int len = addressText.Length;
             int partCount = 0;
-            string tmpnum = "";
+            string digits = "";
             for (int i = 0; i < len && partCount <= 6; i++)
             {
-                char ch = char.Parse(tmpMsg.Substring(i, 1));
+                char ch = char.Parse(addressText.Substring(i, 1));
                 if (char.IsDigit(ch))
-                    tmpnum = tmpnum + ch;
+                    digits = digits + ch;
                 if (ch == ',' || i + 1 == len)
                 {
                     try
                     {
-                        parts[partCount++] = int.Parse(tmpnum);
-                        tmpnum = "";
+                        parts[partCount++] = int.Parse(digits);
+                        digits = "";
                     }
                     catch (Exception ex)
                     {
@@ -525,21 +525,21 @@ namespace FileTransfer
             string ipAddress = parts[0] + "." + parts[1] + "." + parts[2] + "." + parts[3];
             int port = (parts[4] << 8) + parts[5];
 
-            Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            Socket dataSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             IPEndPoint ep = new IPEndPoint(Dns.Resolve(ipAddress).AddressList[0], port);//远程端口号
             try
             {
-                s.Connect(ep);
+                dataSocket.Connect(ep);
             }
             catch (Exception ex)
             {
                 ErrorManagerBox.Show("ECSM0010049E", ex);
                 //与PASV失败相同，关闭连接并返回null
-                s.Close();
+                dataSocket.Close();
                 clientSocket.Close();
                 return null;
             }
-            return s;
+            return dataSocket;
         }
         #endregion
     }
