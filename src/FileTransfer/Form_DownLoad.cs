@@ -164,11 +164,11 @@ namespace FileTransfer
             else
             {
                 String DownErroeFileName = "";
-                foreach (Object oo in DownFileErrorList)
+                foreach (Object fileName in DownFileErrorList)
                 {
                     // Names are joined with commas and no leading separator, e.g. "a.txt,b.doc".
-                    if ("" != DownErroeFileName) DownErroeFileName += "," + oo.ToString();
-                    else DownErroeFileName = oo.ToString();
+                    if ("" != DownErroeFileName) DownErroeFileName += "," + fileName.ToString();
+                    else DownErroeFileName = fileName.ToString();
                 }
                 MessageBox.Show(String.Format("接收以下文件【{0}】失败", DownErroeFileName));
             }
@@ -264,16 +264,16 @@ namespace FileTransfer
             try
             {
                 System.Windows.Forms.Control selectColl = FindControl(vExRichTextBox);
-                ExRichTextBox.FileObjectEx fsoI;
+                ExRichTextBox.FileObjectEx vFileObjectEx;
                 if (null != selectColl)
                 {
                     if ((selectColl as ExRichTextBox.FileControl).Tag is ExRichTextBox.FileObjectEx)
                     {
-                        fsoI = (selectColl as ExRichTextBox.FileControl).Tag as ExRichTextBox.FileObjectEx;
+                        vFileObjectEx = (selectColl as ExRichTextBox.FileControl).Tag as ExRichTextBox.FileObjectEx;
                         // Remote entries are never opened, so a double-click before receiving does
                         // nothing.
-                        if (!fsoI.IsRemotingFile)
-                            Process.Start(fsoI.FilePath);
+                        if (!vFileObjectEx.IsRemotingFile)
+                            Process.Start(vFileObjectEx.FilePath);
                     }
                 }
             }

@@ -148,19 +148,19 @@ namespace FileTransfer
                     MessageBox.Show("发送文件完成");
                 else
                 {
-                    string value="";
+                    string failedFileNames="";
                     foreach (var item in UpLoadFileErrorList)
                     {
                         // The names are joined with commas, e.g. ["a.txt", "b.doc"] gives
                         // "a.txt,b.doc".
-                        if (value != "")
-                            value = value + "," + item.ToString();
+                        if (failedFileNames != "")
+                            failedFileNames = failedFileNames + "," + item.ToString();
                         else
-                            value = item.ToString();
+                            failedFileNames = item.ToString();
                     }
 
                     //发送失败的文件名
-                    MessageBox.Show(string.Format("发送以下文件【{0}】失败", value));
+                    MessageBox.Show(string.Format("发送以下文件【{0}】失败", failedFileNames));
                 }
             }
         }
@@ -205,11 +205,11 @@ namespace FileTransfer
         /// <param name="vProcessinfoExInformation">进度条位置信息</param>
         private void ProcessChange(ProcessinfoEx vProcessinfoExInformation)
         {
-            object[] rvalue=new object[1];
-            rvalue[0]=vProcessinfoExInformation;
+            object[] args=new object[1];
+            args[0]=vProcessinfoExInformation;
 
-            UpdateUI e = new UpdateUI(RefreshProcess);
-            this.Invoke(e,rvalue);
+            UpdateUI vUpdateUI = new UpdateUI(RefreshProcess);
+            this.Invoke(vUpdateUI,args);
         }
 
         //刷新进度条
@@ -231,14 +231,14 @@ namespace FileTransfer
         {
             this.statusStrip_Status.Visible = true;
 
-            object[] rvalue=new object[2];
-            rvalue[0]=exRichTextBox_FileControls;
-            rvalue[1] = exRichTextBox_MessageText;
+            object[] args=new object[2];
+            args[0]=exRichTextBox_FileControls;
+            args[1] = exRichTextBox_MessageText;
 
             AccpentDelegate cb = new AccpentDelegate(SendFiles);
             // The click handler already runs on the form's thread, so Invoke runs SendFiles
             // directly and returns only after the uploads and the result message box are done.
-            this.Invoke(cb, rvalue);
+            this.Invoke(cb, args);
 
             // The form closes even when no file was listed and no message was raised.
             this.Close();

@@ -111,7 +111,7 @@ namespace FileTransfer
         {
 
             int filecount = RemotingFileDictionary.Count;
-            int filecounts = 1;
+            int fileIndex = 1;
             // The map is rebuilt before any download starts, so the transfer callback can find
             // each remote path. A remote path listed twice is downloaded twice but keeps a single
             // entry.
@@ -126,10 +126,10 @@ namespace FileTransfer
                     LoacationFileDictionary.Add(item.Value, item.Value);
                 }
                 vFtpConnection.DownLoadFile(item.Value, vLocalDirPath);
-                // filecounts is 1-based and reaches filecount on the last file. For 3 files it
+                // fileIndex is 1-based and reaches filecount on the last file. For 3 files it
                 // reports 1/3, 2/3, then 3/3.
-                ProcessChange(new ProcessinfoEx(filecount, filecounts, 1));
-                filecounts++;
+                ProcessChange(new ProcessinfoEx(filecount, fileIndex, 1));
+                fileIndex++;
             }
             vObjectClassEx.LocationFileControlDictionary=GetLocationFileDictionary();
             // The end time is local time in 24-hour form with seconds.
