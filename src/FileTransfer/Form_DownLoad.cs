@@ -14,7 +14,7 @@ namespace FileTransfer
         private ArrayList DownFileErrorList;
 
         /// <summary>
-        /// 数据传输使用的URL
+        /// 数据传输使用的FTP连接
         /// </summary>
         private FtpConnection vFtpConnection;
         private ObjectClassEx vObjectClassEx;

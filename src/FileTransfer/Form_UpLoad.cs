@@ -18,9 +18,9 @@ namespace FileTransfer
         private ObjectClassEx vObjectClassEx;//信息对象
         ArrayList UpLoadFileErrorList;//记录添加失败文件
 
-        //位置、位置远程文件
+        //位置、本地文件路径
         private Dictionary<int, string> LoacationFileDictionary;
-        //位置远程文件
+        //本地文件路径、远程文件路径
         private Dictionary<string, string> RemotingFileDictionary;
         #endregion
 
