@@ -51,7 +51,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.Core.Common
         private static PartitionInformation Parse(XElement element)
         {
             var size = Value(element, "Size");
-            var partition = new PartitionInformation(Number(element, "WimImageId"), Value(element, "WimImageName"))
+            return new PartitionInformation(Number(element, "WimImageId"), Value(element, "WimImageName"))
             {
                 Id = Number(element, "Id"),
                 Size = size == "*" ? -1 : Number(element, "Size"),
@@ -64,7 +64,6 @@ namespace Torritix.RALVORIA.ImageUploader.Client.Core.Common
                 DriveLetter = Value(element, "DriveLetter"),
                 IsBootable = string.Equals(Value(element, "Bootable"), "true", StringComparison.OrdinalIgnoreCase)
             };
-            return partition;
         }
 
         private static string Value(XElement element, string name)
