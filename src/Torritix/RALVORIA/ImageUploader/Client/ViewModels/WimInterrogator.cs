@@ -107,8 +107,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
             try
             {
-                // Despite the name, this is the path of the partition XML inside the image.
-                var csvFilePath           = Path.Combine(_wizardWimLogDirPath, _partitionInfoXml);
+                var wimPartitionInfoFile  = Path.Combine(_wizardWimLogDirPath, _partitionInfoXml);
                 var tempPartitionInfoFile = Path.Combine(_tempPath,            _partitionInfoXml);
 
                 // Best effort deletion of the file if it exists beforehand
@@ -134,7 +133,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 // used to read the BIOS file.
                 for (int i = 1; i<=WimAccessor.ImageCount; i++)
                 {
-                    if (WimAccessor.TryExtractFile(i, _tempPath, csvFilePath, tempPartitionInfoFile))
+                    if (WimAccessor.TryExtractFile(i, _tempPath, wimPartitionInfoFile, tempPartitionInfoFile))
                     {
                         InternalLogger.LogDebug("WimInterrogator.GetPartitionDetails", "Parition details found in WIM.");
                         try
@@ -266,12 +265,8 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
         /// </summary>
         public int ExtractWimFile(string tmpPath, string wimDirPath, string fileName)
         {
-            var tempPath = tmpPath;
-            var csvDirPath = wimDirPath;
-            var csvFileName = fileName;
-
-            var csvFilePath = Path.Combine(csvDirPath, csvFileName);
-            var tempCsvFile = Path.Combine(tempPath, csvFileName);
+            var wimFilePath = Path.Combine(wimDirPath, fileName);
+            var tempFile = Path.Combine(tmpPath, fileName);
             var imageFromWim = -1;
 
             InternalLogger.LogDebug("WimInterrogator.extractWimFile", "Extracting File if available.");
@@ -279,15 +274,15 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             {
                 for (int i = 1; i<=WimAccessor.ImageCount; i++)
                 {
-                    if (WimAccessor.TryExtractFile(i, tempPath, csvFilePath, tempCsvFile))
+                    if (WimAccessor.TryExtractFile(i, tmpPath, wimFilePath, tempFile))
                     {
                         imageFromWim = i;
                         InternalLogger.LogDebug("WimInterrogator.extractWimFile", "File found saving in temp.");
                         // Plain string concatenation, not Path.Combine: wimDirPath is expected to
                         // start with a backslash and tmpPath to end with one. For example,
                         // "C:\Temp\" + "\Logs" gives "C:\Temp\\Logs".
-                        Directory.CreateDirectory(tempPath + csvDirPath);
-                        File.Copy(tempCsvFile, tempPath + csvFilePath, true);
+                        Directory.CreateDirectory(tmpPath + wimDirPath);
+                        File.Copy(tempFile, tmpPath + wimFilePath, true);
                         break;
                     }
                 }
@@ -300,7 +295,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             {
                 // Only the flat temp copy is removed; the copy under the rebuilt folder stays for
                 // the caller.
-                TryDeleteFile(tempCsvFile);
+                TryDeleteFile(tempFile);
             }
             return imageFromWim;
         }
