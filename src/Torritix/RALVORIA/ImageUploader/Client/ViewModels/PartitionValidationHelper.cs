@@ -154,8 +154,8 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
             // Holds the first LOGICAL partition in list order; its Index is compared with the
             // Index of each PRIMARY partition.
-            PartitionInfoViewModel firstLogicalDiskIndex = partitions.FirstOrDefault(p => p.Type == PartitionType.LOGICAL.ToString());
-            if (firstLogicalDiskIndex != null && partitions.Any(p => p.Type == PartitionType.PRIMARY.ToString() && p.Index > firstLogicalDiskIndex.Index))
+            PartitionInfoViewModel firstLogicalPartition = partitions.FirstOrDefault(p => p.Type == PartitionType.LOGICAL.ToString());
+            if (firstLogicalPartition != null && partitions.Any(p => p.Type == PartitionType.PRIMARY.ToString() && p.Index > firstLogicalPartition.Index))
 			{
 				message = Torritix.RALVORIA.ImageUploader.Client.Properties.Resources.c_PartitionValidation_PrimaryPartitionAfterLogical;
 
@@ -435,7 +435,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 		private decimal CalculateSizeInMegabytes(int size, string sizeUnit)
 		{
 			// Units other than "GB", including percent, are returned unchanged.
-			return (decimal)(sizeUnit.Equals("GB") ? size*1024 : size);
+			return sizeUnit.Equals("GB") ? size*1024 : size;
 		}
 
 		private bool IsSystemPartition(string function)
