@@ -570,11 +570,11 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             // partitions of 100 and 500 give 600, whatever each partition's SizeUnit is.
             ProjectData.DiskInformation.DiskSizeMB = 0;
             
-            partitions.ForEach(z =>
+            partitions.ForEach(partition =>
             {
                 // The cast to ulong keeps Size's numeric value as it is. A negative Size would
                 // become a very large unsigned number.
-                ProjectData.DiskInformation.DiskSizeMB += (ulong)z.Size;
+                ProjectData.DiskInformation.DiskSizeMB += (ulong)partition.Size;
             });
 
             ProjectData.DiskInformation.Format = _diskFormatSelected;
@@ -669,10 +669,10 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 {
                     FileInfo fi = new FileInfo(ProjectData.ImageFileLocation);
                     // Only the extension at the end is removed; the folder part is kept as it is.
-                    var preStart = Path.ChangeExtension(fi.FullName, null);
+                    var pathWithoutExtension = Path.ChangeExtension(fi.FullName, null);
                     for (int i = 2; i <= accessor.TotalParts; i++)
                     {
-                        var newFile = String.Format("{0}{1}{2}", preStart, i, fi.Extension);
+                        var newFile = String.Format("{0}{1}{2}", pathWithoutExtension, i, fi.Extension);
                         // Duplicates are skipped, so the list holds each part file only once.
                         if (!ProjectData.MonolithicFileList.Contains(newFile))
                         {
