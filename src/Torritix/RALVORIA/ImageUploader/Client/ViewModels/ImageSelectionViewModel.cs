@@ -694,10 +694,10 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                         // InterrogateWim has already replaced ProjectInfoFile, so this removes any
                         // IMUPInfo.xml entry from the new list. SingleOrDefault throws if more
                         // than one entry has that name.
-                        var sysSummaryToReplace = ProjectData.ProjectInfoFile.SingleOrDefault(z => z.FileName.Equals("IMUPInfo.xml"));
-                        if (sysSummaryToReplace != null)
+                        var imupInfoFile = ProjectData.ProjectInfoFile.SingleOrDefault(z => z.FileName.Equals("IMUPInfo.xml"));
+                        if (imupInfoFile != null)
                         {
-                            ProjectData.ProjectInfoFile.Remove(sysSummaryToReplace);
+                            ProjectData.ProjectInfoFile.Remove(imupInfoFile);
                         }
 
                         var partRepository = new PartitionRepository(fileName);
@@ -1097,31 +1097,31 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
         /// wizard continue without a prompt. Warnings ask the user, and invalid or missing versions
         /// stop it.
         /// </summary>
-        private bool ShowDIAMessage(DIAvalidationResponse _petResponse)
+        private bool ShowDIAMessage(DIAvalidationResponse petResponse)
         {
             MessageBoxResult messageBoxResult = MessageBoxResult.No;
-            switch (_petResponse.events[0].eventName)
+            switch (petResponse.events[0].eventName)
             {
                 case DIAEventName.VERSION_WARN:
                     // The default button is No, so pressing Enter on the prompt declines.
-                    messageBoxResult = System.Windows.MessageBox.Show(string.Format(Resources.c_ImageSelectionPage_DIA_VERSION_WARN, _petResponse.recommendedVersion, _petResponse.detectedVersion), Resources.c_SiSelectionPage_SiInUseCaption, MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No);
+                    messageBoxResult = System.Windows.MessageBox.Show(string.Format(Resources.c_ImageSelectionPage_DIA_VERSION_WARN, petResponse.recommendedVersion, petResponse.detectedVersion), Resources.c_SiSelectionPage_SiInUseCaption, MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No);
                     InternalLogger.LogInfo("ShowDIAMessage", "Customer has selected {0} when prompted to continue.", messageBoxResult == MessageBoxResult.Yes);
-                    LogClientDIAResponse(_petResponse, (messageBoxResult == MessageBoxResult.Yes).ToString());
+                    LogClientDIAResponse(petResponse, (messageBoxResult == MessageBoxResult.Yes).ToString());
                     return messageBoxResult == MessageBoxResult.Yes;
 
                 case DIAEventName.VERSION_INVALID:
-                    System.Windows.MessageBox.Show(string.Format(Resources.c_ImageSelectionPage_DIA_VERSION_ERROR, _petResponse.minSupportedVersion), Resources.c_ImageSelectionPage_InvalidDIACaption, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.No);
-                    LogClientDIAResponse(_petResponse, DIAClientResponseEnum.NotSendToPET.ToString());
+                    System.Windows.MessageBox.Show(string.Format(Resources.c_ImageSelectionPage_DIA_VERSION_ERROR, petResponse.minSupportedVersion), Resources.c_ImageSelectionPage_InvalidDIACaption, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.No);
+                    LogClientDIAResponse(petResponse, DIAClientResponseEnum.NotSendToPET.ToString());
                     return false;
 
                 case DIAEventName.VERSION_NOT_FOUND:
                     System.Windows.MessageBox.Show(Resources.c_ImageSelectionPage_DIA_VERSION_FAIL, Resources.c_ImageSelectionPage_InvalidDIACaption, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.No);
-                    LogClientDIAResponse(_petResponse, DIAClientResponseEnum.NotSendToPET.ToString());
+                    LogClientDIAResponse(petResponse, DIAClientResponseEnum.NotSendToPET.ToString());
                     return false;
 
                 case DIAEventName.ERROR_SERVER:
                     InternalLogger.LogInfo("ShowDIAMessage", "PET retuned internal server error.");
-                    LogClientDIAResponse(_petResponse, DIAClientResponseEnum.NotSendToPET.ToString());
+                    LogClientDIAResponse(petResponse, DIAClientResponseEnum.NotSendToPET.ToString());
                     return true;
 
                 default:
@@ -1154,15 +1154,15 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             }
         }
 
-        private bool IsValidDIAVersion(PetDIARequest _petdiareq)
+        private bool IsValidDIAVersion(PetDIARequest petDiaRequest)
         {
-            ProjectGateway _diAValidator = new ProjectGateway();
-            DIAvalidationResponse _validationStatus = _diAValidator.PetDIAStatus(_petdiareq);
-            InternalLogger.LogInfo("ImageSelectionViewModel.IsValidDIAVersion", "Response :{0} {1}", _validationStatus.events[0].eventName, _validationStatus.events[0].details);
+            ProjectGateway projectGateway = new ProjectGateway();
+            DIAvalidationResponse validationResponse = projectGateway.PetDIAStatus(petDiaRequest);
+            InternalLogger.LogInfo("ImageSelectionViewModel.IsValidDIAVersion", "Response :{0} {1}", validationResponse.events[0].eventName, validationResponse.events[0].details);
             // A VALID level skips all prompts. Any other level leaves the decision to
             // ShowDIAMessage. Only events[0] is read, so the response must carry at least one
             // event.
-            return _validationStatus.events[0].eventLevel == DIAvalidationStatus.VALID ? true : ShowDIAMessage(_validationStatus);
+            return validationResponse.events[0].eventLevel == DIAvalidationStatus.VALID ? true : ShowDIAMessage(validationResponse);
         }
 
         /// <summary>
@@ -1177,18 +1177,18 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 {
                     // The summary file is found by a case-insensitive prefix, and the first match
                     // is used.
-                    var sysSummaryToReplace = ProjectData.ProjectInfoFile.FirstOrDefault(z => z.FileName.ToLower().StartsWith("system_summary"));
-                    if (sysSummaryToReplace == null)
+                    var systemSummary = ProjectData.ProjectInfoFile.FirstOrDefault(z => z.FileName.ToLower().StartsWith("system_summary"));
+                    if (systemSummary == null)
                     {
                         InternalLogger.LogError("ImageSelectionViewModel.ValidateDIAVersion", "System_Summary not found.");
                         return true;
                     }
-                    if (!string.IsNullOrWhiteSpace(sysSummaryToReplace.Content))
+                    if (!string.IsNullOrWhiteSpace(systemSummary.Content))
                     {
                         PetDIARequest petdiareq = new PetDIARequest();
                         petdiareq.SINumber = this.ProjectData.ProjectDetail.SINumber;
                         petdiareq.Region = this.ProjectData.ProjectDetail.GptRegionId;
-                        petdiareq.SystemSummary = sysSummaryToReplace.Content;
+                        petdiareq.SystemSummary = systemSummary.Content;
                         return IsValidDIAVersion(petdiareq);
                     }
                 }
