@@ -230,15 +230,15 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
                 _xmlFile = null;
 
-                ProjectSourceFile fileXmlin;
+                ProjectSourceFile xmlSourceFile;
                 // The XML is looked for only when the project has exactly two source files, and it
                 // is recognized by ".XML" in the name. SingleOrDefault throws if both names
                 // contain it.
                 if (ProjectData.ProjectDetail.IncludeXmlFile == true && ProjectData.ProjectSourceFile.Count == 2)
                 {
 
-                    fileXmlin = ProjectData.ProjectSourceFile.SingleOrDefault(z => z.FileName.ToUpper().Contains(".XML"));
-                    if (fileXmlin != null) fileXmlPath = fileXmlin.FilePath;
+                    xmlSourceFile = ProjectData.ProjectSourceFile.SingleOrDefault(z => z.FileName.ToUpper().Contains(".XML"));
+                    if (xmlSourceFile != null) fileXmlPath = xmlSourceFile.FilePath;
                 }
 
                 // We need to mount our VHDs for FAAS only
@@ -264,11 +264,11 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 }
                 if (fileXmlPath != null && listTargets.Count > 0 )
                 {
-                    FileInfo _xmlFileInfo = new FileInfo(fileXmlPath);
+                    FileInfo xmlFileInfo = new FileInfo(fileXmlPath);
                     // The XML is copied to the root of the first attached drive, so it is uploaded
                     // with the image.
-                    _xmlFile = listTargets.First() + _xmlFileInfo.Name;
-                    _xmlFileInfo.CopyTo(_xmlFile, true);
+                    _xmlFile = listTargets.First() + xmlFileInfo.Name;
+                    xmlFileInfo.CopyTo(_xmlFile, true);
                 }
 
                 if (!isDesktop())
@@ -503,10 +503,10 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
                     foreach (var exclusion in exclusionList)
                     {
-                        string[] e = exclusion.Split(',');
-                        if (e.Length == 2)
+                        string[] parts = exclusion.Split(',');
+                        if (parts.Length == 2)
                         {
-                            exclusions.Add(new HybirExclusion { Path = e[0], File = e[1] });
+                            exclusions.Add(new HybirExclusion { Path = parts[0], File = parts[1] });
                         }
                     }
                 }
@@ -820,13 +820,13 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 // The drive letter of the running Windows folder marks the local drive, and the
                 // registry lookup then reads the live system there.
                 string localDrive = Environment.GetFolderPath(Environment.SpecialFolder.Windows).Substring(0, 1);
-                foreach (string i in ProjectData.DiskToScan)
+                foreach (string disk in ProjectData.DiskToScan)
                 {
                     // Determine our OS only ones ...
                     if (string.IsNullOrEmpty(ProjectData.ScanDetails.OS))
                     {
                         RegistryAccessor ra = new RegistryAccessor();
-                        string os = ra.GetWindowsVersion(i, (i.Substring(0, 1) == localDrive));
+                        string os = ra.GetWindowsVersion(disk, (disk.Substring(0, 1) == localDrive));
                         if (os != null)
                         {
                             InternalLogger.LogInfo("Scan-Physical Disk", "Found OS: " + os);
@@ -913,16 +913,16 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                     }
                     else
                     {
-                        string str = "BLANK";
+                        string namePrefix = "BLANK";
                         if (!string.IsNullOrEmpty(pi.WimImageName))
                         {
-                            str = pi.WimImageName.Length <= 5 ? pi.WimImageName : pi.WimImageName.Substring(0, 5);
+                            namePrefix = pi.WimImageName.Length <= 5 ? pi.WimImageName : pi.WimImageName.Substring(0, 5);
                         }
 
                         // An unlabeled partition gets a key from "IU_", up to 5 characters of the
                         // image name (or BLANK), and its Id, with spaces turned into underscores.
                         // For example, image "Win 10" with Id 2 gives "IU_Win_12".
-                        key = string.Format("IU_{0}{1}", str, pi.Id).Replace(" ", "_").Trim();
+                        key = string.Format("IU_{0}{1}", namePrefix, pi.Id).Replace(" ", "_").Trim();
                     }
 
                     pi.Key = key;
@@ -1067,13 +1067,13 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                             if (pi.SizeMb > Properties.Settings.Default.MinPartitionSizeAfterResize)
                             {
                                 //Adjust Partition Size
-                                var adjustePartitionTime = pi.SizeMb * newPercentage - (500);
+                                var adjustedPartitionSize = pi.SizeMb * newPercentage - (500);
                                 // Each resizable partition above the configured minimum is scaled
                                 // by the ratio and then loses another 500 MB, but never drops
                                 // below the minimum. For example, 40000 * 0.913 - 500 comes to
                                 // about 36033 MB. Partitions already at or below the minimum keep
                                 // their size.
-                                pi.SizeMb= (adjustePartitionTime >= Properties.Settings.Default.MinPartitionSizeAfterResize) ? adjustePartitionTime : Properties.Settings.Default.MinPartitionSizeAfterResize;
+                                pi.SizeMb= (adjustedPartitionSize >= Properties.Settings.Default.MinPartitionSizeAfterResize) ? adjustedPartitionSize : Properties.Settings.Default.MinPartitionSizeAfterResize;
                             }
                         }
                     }
@@ -1137,7 +1137,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 // Get ready to apply the WIM Files to the VHD
                 ProjectData.DiskToScan.Clear();
                 ProjectData.ScanDetails.OS = null;
-                string biosMode = string.Empty;
+                string osDriveLetter = string.Empty;
                 int imageProgress = 5;
                 int currentProgress = 0;
                 foreach (PartitionInformation pi in diskInformation.Partitions)
@@ -1254,9 +1254,9 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                             {
                                 ProjectData.ScanDetails.OS = os;
                                 UpdateProjectOS();
-                                // biosMode holds the drive letter of the OS partition. It decides
-                                // where IMUPInfo.xml is written.
-                                biosMode = pi.DriveLetter;
+                                // The OS partition's drive letter decides where IMUPInfo.xml is
+                                // written.
+                                osDriveLetter = pi.DriveLetter;
                                 string drive = pi.DriveLetter + ":\\";
                                 if (!ProjectData.DiskToScan.Contains(drive))
                                     ProjectData.DiskToScan.Add(drive);
@@ -1278,11 +1278,11 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
                 if (Properties.Settings.Default.EnableSystemSummaryOutput)
                 {
-                    if (!string.IsNullOrEmpty(biosMode))
+                    if (!string.IsNullOrEmpty(osDriveLetter))
                     {
                         if (ProjectData.ImageType == ImageType.SingleWim || ProjectData.ImageType == ImageType.MultipleWims)
                         {
-                            WriteImupInfoFile(biosMode);
+                            WriteImupInfoFile(osDriveLetter);
                         }
                     }
                 }
