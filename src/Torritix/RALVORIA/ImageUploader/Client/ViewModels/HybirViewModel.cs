@@ -277,7 +277,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                     // for faas type 60
                     HybirProcess = new FaasUpload(listTargets.ToArray(),
                     TransferType.WimOnly,
-                    arrExclusions.ToArray(),
+                    arrExclusions,
                     ProjectData.Location.CountryCode,
                     ProjectData.ProjectDetail.GptCountryCode);
                 }
@@ -287,7 +287,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                     // for desktop type 70
                     HybirProcess = new FaasUpload(listTargets.ToArray(),
                     TransferType.Desktop,
-                    arrExclusions.ToArray(),
+                    arrExclusions,
                     ProjectData.Location.CountryCode,
                     ProjectData.ProjectDetail.GptCountryCode);
                 }
@@ -331,7 +331,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                     InternalLogger.LogInfo("HybirViewModel", "Targets: {0}", Utils.ArrayToString(arrTargets, ','));
                     HybirProcess = new UploadProcess(
                         arrTargets,
-                        arrExclusions.ToArray(),
+                        arrExclusions,
                         ProjectData.Location.CountryCode,
                         ProjectData.ProjectDetail.GptCountryCode);
                 }
@@ -1286,9 +1286,6 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                         }
                     }
                 }
-
-                string strAttachList = string.Empty;
-                ProjectData.DiskToScan.ForEach(z => strAttachList = strAttachList + z + "  ");
 
                 // Our work is just about complete.  We still have 2 more steps to do to start Hybir
                 VhdStatus = Properties.Resources.c_ScanPage_AttachComplete;
