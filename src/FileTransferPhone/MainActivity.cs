@@ -191,7 +191,7 @@ namespace FileTransfer
 
                                 // Files over 5,242,880 bytes (5 × 1024 × 1024) get an error toast
                                 // and are not added.
-                                if (image.LongLength > 5242880L)
+                                if (image.LongLength > Addons.FILELIMIT)
                                 {
                                     RunOnUiThread(() => Toast.MakeText(Application.Context, Application.Context.Resources.GetString(Resource.String.file_error), ToastLength.Short).Show());
                                 }
@@ -227,7 +227,7 @@ namespace FileTransfer
                                     if (!Addons.files.Select(file => file.FileName).ToList().Contains(Path.GetFileName(filepath)))
                                     {
                                     byte[] image = System.IO.File.ReadAllBytes(filepath);
-                                    if (image.LongLength > 5242880L)
+                                    if (image.LongLength > Addons.FILELIMIT)
                                     {
                                         RunOnUiThread(() => Toast.MakeText(Application.Context, Application.Context.Resources.GetString(Resource.String.file_error), ToastLength.Short).Show());
                                     }
