@@ -339,9 +339,8 @@ namespace FileTransfer
       downloadProgressIndicator.ProgressChanged+=delegate(object s, DownloadBytesProgress args) {
           _progressBar.Progress = (int)(100 * args.PercentComplete);
       };
-      byte[] file = await DownloadHelper.CreateDownloadTask( SettingsFile.GetOption( SettingsFile.Option.serverAddress ) + "/GetFile.aspx?token=" + Token + "&fileId=" + Id,
+      return await DownloadHelper.CreateDownloadTask( SettingsFile.GetOption( SettingsFile.Option.serverAddress ) + "/GetFile.aspx?token=" + Token + "&fileId=" + Id,
                                                                  downloadProgressIndicator );
-      return file;
     }
     /// <summary>
     /// Thread method to list files in exchange box from server
