@@ -230,14 +230,14 @@ namespace FileTransfer
               {
                 if ( chcked.Get( i ) || all )
                 {
-                  var e = await DownloadFiles( FileTransfer.Addons.Token, received[i].Id );
+                  var content = await DownloadFiles( FileTransfer.Addons.Token, received[i].Id );
                   var path = SettingsFile.GetOption( SettingsFile.Option.downloadPath );
                   path = Path.Combine(path, Path.GetFileName(received[i].FileName));
                   File.Create(path).Close();
-                  File.WriteAllBytes( path, e );
+                  File.WriteAllBytes( path, content );
                   //MD5 stuff
                   string MD5 = DownloadHelper.GetMD5( Addons.Token, received[i].Id);
-                  var readMD5 = OtherMethods.checkMD5(new MemoryStream(e));
+                  var readMD5 = OtherMethods.checkMD5(new MemoryStream(content));
                   if ( MD5 != readMD5)
                   {
                     AlertDialog.Builder alert = new AlertDialog.Builder( Activity );

@@ -7,11 +7,11 @@ namespace FileTransfer
   /// </summary>
   public class FileModel
   {
-    public FileModel( string fileName, byte[] content, string Uri )
+    public FileModel( string fileName, byte[] content, string path )
     {
       Content = content;
       FileName = fileName;
-      Path = Uri;
+      Path = path;
     }
 
     public byte[] Content { get; set; }

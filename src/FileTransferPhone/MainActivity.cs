@@ -187,17 +187,17 @@ namespace FileTransfer
                                 // name in different folders count as one.
                                 if (!Addons.files.Select(a => a.FileName).ToList().Contains(Path.GetFileName(filepath)))
                                 {
-                                byte[] image = System.IO.File.ReadAllBytes(filepath);
+                                byte[] content = System.IO.File.ReadAllBytes(filepath);
 
                                 // Files over 5,242,880 bytes (5 × 1024 × 1024) get an error toast
                                 // and are not added.
-                                if (image.LongLength > Addons.FILELIMIT)
+                                if (content.LongLength > Addons.FILELIMIT)
                                 {
                                     RunOnUiThread(() => Toast.MakeText(Application.Context, Application.Context.Resources.GetString(Resource.String.file_error), ToastLength.Short).Show());
                                 }
                                 else
                                 {
-                                Addons.files.Add(new FileModel(Path.GetFileName(filepath), image, filepath));
+                                Addons.files.Add(new FileModel(Path.GetFileName(filepath), content, filepath));
                                 }
                                 }
                                 // The list is redrawn and the button shown even when the file was
@@ -226,14 +226,14 @@ namespace FileTransfer
                                     string filepath = GetPath.getPath(Application.Context, data.ClipData.GetItemAt(i).Uri);
                                     if (!Addons.files.Select(file => file.FileName).ToList().Contains(Path.GetFileName(filepath)))
                                     {
-                                    byte[] image = System.IO.File.ReadAllBytes(filepath);
-                                    if (image.LongLength > Addons.FILELIMIT)
+                                    byte[] content = System.IO.File.ReadAllBytes(filepath);
+                                    if (content.LongLength > Addons.FILELIMIT)
                                     {
                                         RunOnUiThread(() => Toast.MakeText(Application.Context, Application.Context.Resources.GetString(Resource.String.file_error), ToastLength.Short).Show());
                                     }
                                     else
                                     {
-                                    Addons.files.Add(new FileModel(Path.GetFileName(filepath), image, filepath));
+                                    Addons.files.Add(new FileModel(Path.GetFileName(filepath), content, filepath));
                                     }
                                     }
                                 }

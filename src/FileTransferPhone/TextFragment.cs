@@ -231,8 +231,8 @@ namespace FileTransfer
                     // Keeps the scroll position across refreshes: the first visible row and its
                     // top offset inside the padding are put back after the adapter is replaced.
                     var index = listBox1.FirstVisiblePosition;
-                    var vv = listBox1.GetChildAt(0);
-                    var top = (vv == null) ? 0 : (vv.Top - listBox1.PaddingTop);
+                    var firstRow = listBox1.GetChildAt(0);
+                    var top = (firstRow == null) ? 0 : (firstRow.Top - listBox1.PaddingTop);
                     receivedText = e.Result.ToList();
                     listBox1.Clickable = true;
                     listBox1.ChoiceMode = ChoiceMode.None;
