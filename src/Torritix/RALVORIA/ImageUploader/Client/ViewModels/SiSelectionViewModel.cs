@@ -190,8 +190,8 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 // the component status check.
                 if (ProjectData.ProjectDetail.componentID == Guid.Empty)
                 {
-                // Despite the name, a true result means the SI number may be used: it matched the
-                // last accepted value or the user cleared the in-use prompts.
+                // A true result means the SI number may be used: it matched the last accepted
+                // value or the user cleared the in-use prompts.
                 bool isSiNumberNotInUse = _lastSiNumberValidated.Equals(ProjectData.ProjectDetail.SINumber) ||
                         !IsSiNumberInUse(ProjectData.ProjectDetail.SINumber, ProjectData.ProjectDetail.GptRegionId);
                 if (isSiNumberNotInUse)
@@ -202,14 +202,13 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 }
                 else
                 {
-                    // As above, true means the component may be used, despite the name.
-                    bool isComponentInUse = _lastComponentIDValidated.Equals(ProjectData.ProjectDetail.componentID) || !IsComponentIDInUse(ProjectData.ProjectDetail.componentID);
+                    bool isComponentNotInUse = _lastComponentIDValidated.Equals(ProjectData.ProjectDetail.componentID) || !IsComponentIDInUse(ProjectData.ProjectDetail.componentID);
 
-                    if (isComponentInUse)
+                    if (isComponentNotInUse)
                     {
                         UpdateStatusBarWithSiNumber();
                     }
-                    return isComponentInUse;
+                    return isComponentNotInUse;
                 }
                 
             }
@@ -535,10 +534,9 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
         /// <summary>
         /// This method removes SI numbers from component list.
         /// </summary>
-        private List<ProjectDetail> componentsWithSI(List<ProjectDetail> components)
+        private List<ProjectDetail> componentsWithoutSI(List<ProjectDetail> components)
         {
-            // Keeps components whose SI number matches no project, so nothing is listed twice; the
-            // method name says the opposite of what it keeps.
+            // Keeps components whose SI number matches no project, so nothing is listed twice.
             List<ProjectDetail> newList = new List<ProjectDetail>();
             foreach(ProjectDetail component in components)
             {
@@ -583,7 +581,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
                         // The filtered list replaces the loaded one; if all are filtered out,
                         // later reads of Components return null.
-                        Components = componentsWithSI(Components);
+                        Components = componentsWithoutSI(Components);
 
                         // Components can be null here when filtering leaves nothing, so the count
                         // is logged only for a non-empty list.
