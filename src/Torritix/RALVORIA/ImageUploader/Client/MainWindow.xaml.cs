@@ -44,8 +44,8 @@ namespace Torritix.RALVORIA.ImageUploader.Client
                 if (InScan)   
                 {
                     // The default button is No, so pressing Enter keeps the scan running.
-                    var wr1 = MessageBox.Show(Properties.Resources.c_MainWindow_CloseDuringScanWarning, Properties.Resources.c_MainWindow_CloseDuringScanWarningCaption, MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No);
-                    if (wr1 == MessageBoxResult.No)
+                    var answer = MessageBox.Show(Properties.Resources.c_MainWindow_CloseDuringScanWarning, Properties.Resources.c_MainWindow_CloseDuringScanWarningCaption, MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No);
+                    if (answer == MessageBoxResult.No)
                     {
                         e.Cancel = true;
                         return;

@@ -197,9 +197,9 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
         private bool GetLocation()
         {
-            using (var GeoLocationGateway = new GeoLocationGateway())
+            using (var geoLocationGateway = new GeoLocationGateway())
             {
-                MainApplicationViewModel.Instance.ProjectData.Location = GeoLocationGateway.GetLocation();
+                MainApplicationViewModel.Instance.ProjectData.Location = geoLocationGateway.GetLocation();
                 return true;
             }
         }
@@ -207,9 +207,9 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
         private bool ValidateLocation()
         {
             bool bReturn = true;
-            using (var GeoLocationGateway = new GeoLocationGateway())
+            using (var geoLocationGateway = new GeoLocationGateway())
             {
-                if (!GeoLocationGateway.ValidateLocation(MainApplicationViewModel.Instance.ProjectData.Location))
+                if (!geoLocationGateway.ValidateLocation(MainApplicationViewModel.Instance.ProjectData.Location))
                 {
                     MessageBox.Show(Properties.Resources.c_ConnectivityCheckViewModel_ValidationMessage,
                                     Properties.Resources.c_ConnectivityCheckViewModel_LocationValidation, MessageBoxButton.OK,
@@ -301,9 +301,9 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             {
                 return;
             }
-            var sd = _steps[index];
-            sd.State = state;
-            sd.ImageSource = imageSource;
+            var step = _steps[index];
+            step.State = state;
+            step.ImageSource = imageSource;
 
             OnPropertyChanged("Steps");
         }

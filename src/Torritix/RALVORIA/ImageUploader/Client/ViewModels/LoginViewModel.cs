@@ -242,12 +242,12 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 string lang = MainApplication.CultureManager.CurrentCulture.TwoLetterISOLanguageName; //This is getting the Language Locale from Available strings.resx in ClienLibrary
 
                // The configured URL format takes the country code as {0} and the language as {1}.
-               string ForgotPasswordUrl = string.Format(Torritix.RALVORIA.ImageUploader.Client.Core.Configuration.ForgotPasswordUrl.Url, country, lang);
+               string forgotPasswordUrl = string.Format(Torritix.RALVORIA.ImageUploader.Client.Core.Configuration.ForgotPasswordUrl.Url, country, lang);
 
                 
                 Process proc = new Process
                 {
-                    StartInfo = new ProcessStartInfo(ForgotPasswordUrl) { UseShellExecute = true }
+                    StartInfo = new ProcessStartInfo(forgotPasswordUrl) { UseShellExecute = true }
                 };
                 // Launching the URL string uses the shell's default handler; failures are only
                 // logged.

@@ -99,18 +99,18 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                     var gateway = new AuthenticationGateway();
                     gateway.SendHeartbeat();
                 }
-                catch (InvalidSessionException ivalSEx)
+                catch (InvalidSessionException sessionException)
                 {
                     MessageBox.Show(Resources.c_WorkflowControl_SessionExpiredText, Resources.c_WorkflowControl_SessionExpiredCaption, MessageBoxButton.OK, MessageBoxImage.Hand);
-                    InternalLogger.LogError("SessionKeepAlive", 4000, "Error in keep alive call due to ivnalid session.", ivalSEx);
+                    InternalLogger.LogError("SessionKeepAlive", 4000, "Error in keep alive call due to ivnalid session.", sessionException);
                     // Shutdown runs from inside the timer tick, so the main window's Closing
                     // handler will also run.
                     Application.Current.Shutdown();
                 }
-                catch (InvalidClientAccessException invalCAEx)
+                catch (InvalidClientAccessException clientAccessException)
                 {
                     MessageBox.Show(Resources.c_WorkflowControl_InvalidClientText, Resources.c_WorkflowControl_InvalidClientCaption, MessageBoxButton.OK, MessageBoxImage.Hand);
-                    InternalLogger.LogError("SessionKeepAlive", 4000, "Error in keep alive call due to ivnalid client.", invalCAEx);
+                    InternalLogger.LogError("SessionKeepAlive", 4000, "Error in keep alive call due to ivnalid client.", clientAccessException);
                     Application.Current.Shutdown();
                 }
                 catch (Exception ex)

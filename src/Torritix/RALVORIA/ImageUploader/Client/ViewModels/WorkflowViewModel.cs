@@ -217,7 +217,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             {
                 // Both predicates must pass for Next to be enabled; validation reruns each time
                 // WPF requeries CanExecute.
-                var param = new List<Predicate<object>>()
+                var predicates = new List<Predicate<object>>()
                 {
                     new Predicate<object>((p) => this.CanMoveForward),
                     new Predicate<object>((p) => this.ValidateContentPage(_pages[_index].ContentPage, _pages[_index].Validator))
@@ -225,7 +225,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
 
                 return new RelayCommand(
                     (p) => this.NextPage(),
-                    param.ToArray() );
+                    predicates.ToArray() );
             }
         }
 
