@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Threading;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Common;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Gateway.Authentication;
-using Torritix.RALVORIA.ImageUploader.Client.Core.Gateway.Settings;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Logging;
 using Torritix.RALVORIA.ImageUploader.Client.Core.Models;
 using Torritix.RALVORIA.ImageUploader.Client.Properties;
@@ -38,8 +37,6 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
         {
             Instance = this;
             _version = new ApplicationVersion { ClientVersion = MainApplication.ClientVersion, UploaderVersion = MainApplication.HybirVersion };
-
-            var settings = new SettingsGateway();
 
             StatusBarText = Resources.c_MainApplicationViewModel_StatusBarText;
         }

@@ -118,7 +118,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 if (_selectedMode == null)
                 {
                     // This is a lazy default. The getter does not raise a work state change.
-                    _selectedMode = _selectedMode = GetDefaultSelectedMode();
+                    _selectedMode = GetDefaultSelectedMode();
                 }
                 return _selectedMode;
             }

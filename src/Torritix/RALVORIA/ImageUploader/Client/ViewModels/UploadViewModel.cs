@@ -123,7 +123,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             {
                 string messageStm = new StackTrace().ToString();
                 int len = messageStm.Length < MAX_LEN_LOG ? messageStm.Length : MAX_LEN_LOG;
-                InternalLogger.LogInfo("UploadViewModel.HybirProcessOnStateChanged", "Stack trace [{0}]", messageStm.ToString().Substring(0, len));
+                InternalLogger.LogInfo("UploadViewModel.HybirProcessOnStateChanged", "Stack trace [{0}]", messageStm.Substring(0, len));
 
                 // Engine completion marks the page only PartialComplete.
                 OnWorkCompleted(WorkState.PartialComplete);
