@@ -26,7 +26,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.Helpers
             {
                 attempt++;
 
-                // action is now required to return boolean status. If false, 
+                // action returns a boolean status. If false,
                 // something unexpected occurred.
                 if (!action(null))
                 {
