@@ -99,9 +99,6 @@ namespace Torritix.RALVORIA.ImageUploader.Client
                 return;
             }
 
-            // Setup resources needed for the application.
-            var appResources = Current.Resources;
-
             // Set the shutdown mode for the application so it closes
             // when the main window is closed.
             ShutdownMode = ShutdownMode.OnMainWindowClose;
