@@ -206,8 +206,8 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
                 {
                     // This is reached only when the summary is already flagged for display and
                     // pausing is enabled. Every read of RequiresDisplay in that state calls
-                    // OnTimedEvent again and restarts the timer.
-                    OnTimedEvent();
+                    // StartPauseTimer again and restarts the timer.
+                    StartPauseTimer();
                 }
                 return _displaySummary;
             }
@@ -225,7 +225,7 @@ namespace Torritix.RALVORIA.ImageUploader.Client.ViewModels
             }
         }
         #endregion
-        private void OnTimedEvent()
+        private void StartPauseTimer()
         {
             int scanSummaryTimeoutMinutes = Client.Properties.Settings.Default.ScanSummaryPauseMinutes;
 
